@@ -1,0 +1,10 @@
+namespace NativeDialogModes {
+
+	/// <summary>
+	/// The values are implicit, 0 and 1 in order, so reordering the members changes them.
+	/// </summary>
+	public enum eModes {
+		WEBVIEW_DIALOG_MODE,
+		FAST_APP_SWITCH_SHARE_DIALOG
+	}
+}

@@ -1,0 +1,15 @@
+namespace SimpleJSON {
+
+	/// <summary>
+	/// The values are explicit and start at 1, so reordering the members leaves them unchanged.
+	/// </summary>
+	public enum JSONBinaryTag {
+		Array = 1,
+		Class = 2,
+		Value = 3,
+		IntValue = 4,
+		DoubleValue = 5,
+		BoolValue = 6,
+		FloatValue = 7
+	}
+}
