@@ -30,8 +30,8 @@ namespace CardGames.AI.FunnyScopa
             T choosenCard = default(T);
 
             if (sameCards.Count > 1)
-              if(sameCards.Any(c => c.Suit == SuitType.Denari))
-                        choosenCard = sameCards.Where(c => c.Suit == SuitType.Denari).First();
+              if(sameCards.Any(c => c.Suit == SuitType.DIAMONDS_DENARI))
+                        choosenCard = sameCards.Where(c => c.Suit == SuitType.DIAMONDS_DENARI).First();
 
             if (choosenCard == null)
                   choosenCard = sameCards.First();
@@ -50,9 +50,9 @@ namespace CardGames.AI.FunnyScopa
                 {
                     // bestValue starts at 0, so the first group is always taken. After that it
                     // holds a count of coins cards but is compared against a sum of coins values.
-                    if (bestValue == 0 || gr.Where(c => c.Suit == SuitType.Denari).Sum(s => s.Value) > bestValue )
+                    if (bestValue == 0 || gr.Where(c => c.Suit == SuitType.DIAMONDS_DENARI).Sum(s => s.Value) > bestValue )
                     {
-                        bestValue = gr.Where(c => c.Suit == SuitType.Denari).Count();
+                        bestValue = gr.Where(c => c.Suit == SuitType.DIAMONDS_DENARI).Count();
                         group = gr;
                     }
                 }
@@ -97,13 +97,13 @@ namespace CardGames.AI.FunnyScopa
             {
                 // Prefers a capture of a coins card from the table, but only if the table then
                 // totals more than 10.
-                if (bankCards.Any(c => c.Value == playerCard.Value && c.Suit == SuitType.Denari))
+                if (bankCards.Any(c => c.Value == playerCard.Value && c.Suit == SuitType.DIAMONDS_DENARI))
                     if (bankCards.Sum(c => c.Value) - playerCard.Value > 10)
                         return playerCard;
             }
 
             // Same rule as the previous loop, but for hand cards of the coins suit.
-            foreach (T playerCard in playerCards.Where(c => c.Suit == SuitType.Denari))
+            foreach (T playerCard in playerCards.Where(c => c.Suit == SuitType.DIAMONDS_DENARI))
             {
                 if (bankCards.Any(c => c.Value == playerCard.Value))
                     if (bankCards.Sum(c => c.Value) - playerCard.Value > 10)
@@ -214,7 +214,7 @@ namespace CardGames.AI.FunnyScopa
         /// </summary>
         private static T TryToTake<T>(int valueToTake, List<T> playerCards, List<T> bankCards, bool ScopaAsso) where T : ICard
         {
-            if (bankCards.Any(c => c.Value == valueToTake && c.Suit == SuitType.Denari))
+            if (bankCards.Any(c => c.Value == valueToTake && c.Suit == SuitType.DIAMONDS_DENARI))
             {
                 if (playerCards.Any(c => c.Value == valueToTake))
                     return playerCards.Where(c => c.Value == valueToTake).OrderBy(o => o.Suit, suitComparer).First();
@@ -236,7 +236,7 @@ namespace CardGames.AI.FunnyScopa
             if (bankCards.Any(c => c.Value == valueToTake) || bankCards.SubSetsOf().Any(s => s.Sum(c => c.Value) == valueToTake))
             {
                 if (playerCards.Any(c => c.Value == valueToTake))
-                    if (bankCards.Sum(c => c.Value) - valueToTake > 10 || playerCards.Any(c => c.Value == valueToTake && c.Suit == SuitType.Denari))
+                    if (bankCards.Sum(c => c.Value) - valueToTake > 10 || playerCards.Any(c => c.Value == valueToTake && c.Suit == SuitType.DIAMONDS_DENARI))
                             return playerCards.Where(c => c.Value == valueToTake).OrderByDescending(s => s.Suit, suitComparer).First();
 
                 if (playerCards.Any(c => c.Value > valueToTake))
