@@ -25,9 +25,11 @@ public class AdsManagerScript : MonoBehaviour {
 
     public void ClearAds()
     {
+        WIN_Handler.EnableAds(false);
     }
 
     public void ShowAds(AdPosition position)
     {
+        WIN_Handler.EnableAds(true);
     }
 }

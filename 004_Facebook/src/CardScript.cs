@@ -254,7 +254,7 @@ public class CardScript : MonoBehaviour, ICard
 	/// <value>The color of the suit.</value>
 	public SuitColorType SuitColor {
 		get {
-			if(Suit == SuitType.DENARI || Suit == SuitType.COPPE)
+			if(Suit == SuitType.DIAMONDS_DENARI || Suit == SuitType.HEARTS_COPPE)
 				return SuitColorType.RED;
 			else
 				return SuitColorType.BLACK;
@@ -527,25 +527,25 @@ public class CardScript : MonoBehaviour, ICard
 		
 		switch(suit)
 		{
-		case SuitType.BASTONI :
+		case SuitType.CLUBS_BASTONI :
 			if(deckType == DeckType.NAPOLETANE)
 				frontsideSprites = SpriteManagerScript.singleton.BastoniSprites;
 			else
 				frontsideSprites = SpriteManagerScript.singleton.ClubsSprites;
 			break;
-		case SuitType.COPPE :
+		case SuitType.HEARTS_COPPE :
 			if(deckType == DeckType.NAPOLETANE)
 				frontsideSprites = SpriteManagerScript.singleton.CoppeSprites;
 			else
 				frontsideSprites = SpriteManagerScript.singleton.HeartsSprites;
 			break;
-		case SuitType.DENARI :
+		case SuitType.DIAMONDS_DENARI :
 			if(deckType == DeckType.NAPOLETANE)
 				frontsideSprites = SpriteManagerScript.singleton.DenariSprites;
 			else
 				frontsideSprites = SpriteManagerScript.singleton.DiamondsSprites;
 			break;
-		case SuitType.SPADE :
+		case SuitType.SPADES_SPADE :
 			if(deckType == DeckType.NAPOLETANE)
 				frontsideSprites = SpriteManagerScript.singleton.SpadeSprites;
 			else

@@ -323,28 +323,28 @@ public class DeckScript : MonoBehaviour, IDeck<CardScript> {
             int cardValue = 0;
 
             // Each suit block is 13 positions for 52/54 decks and 10 for 40-card decks. For
-            // example, i = 30 in a 52 deck gives Suit3 with value 4, and in a 40-card deck it
-            // gives Suit3 with value 10.
+            // example, i = 30 in a 52 deck gives CLUBS_BASTONI with value 4, and in a 40-card deck it
+            // gives CLUBS_BASTONI with value 10.
             if (numberOfCards >= 52 && i >= 1 && i <= 13 || numberOfCards < 52 && i >= 1 && i <= 10)
             {
                 // With fixedSuit set, every card takes that suit while values still repeat per
                 // block, so the deck holds four copies of each value in one suit.
-                cardSuit = fixedSuit == null ? SuitType.Suit1 : fixedSuit.Value;
+                cardSuit = fixedSuit == null ? SuitType.HEARTS_COPPE : fixedSuit.Value;
                 cardValue = i;
             }
             if (numberOfCards >= 52 && i > 13 && i <= 26 || numberOfCards < 52 && i > 10 && i <= 20)
             {
-                cardSuit = fixedSuit == null ? SuitType.Suit2 : fixedSuit.Value;
+                cardSuit = fixedSuit == null ? SuitType.DIAMONDS_DENARI : fixedSuit.Value;
                 cardValue = i - (numberOfCards >= 52 ? 13 : 10);
             }
             if (numberOfCards >= 52 && i > 26 && i <= 39 || numberOfCards < 52 && i > 20 && i <= 30)
             {
-                cardSuit = fixedSuit == null ? SuitType.Suit3 : fixedSuit.Value;
+                cardSuit = fixedSuit == null ? SuitType.CLUBS_BASTONI : fixedSuit.Value;
                 cardValue = i - (numberOfCards >= 52 ? 26 : 20);
             }
             if (numberOfCards >= 52 && i > 39 && i <= 52 || numberOfCards < 52 && i > 30 && i <= 40)
             {
-                cardSuit = fixedSuit == null ? SuitType.Suit4 : fixedSuit.Value;
+                cardSuit = fixedSuit == null ? SuitType.SPADES_SPADE : fixedSuit.Value;
                 cardValue = i - (numberOfCards >= 52 ? 39 : 30);
             }
             // Only FRANCESE_54 reaches i > 52. Positions 53 and 54 get suit value 0 with values 1
@@ -499,7 +499,7 @@ public class DeckScript : MonoBehaviour, IDeck<CardScript> {
         return cards.Any(c => c.Suit == suit);
     }
 
-    public int CardCount(SuitType suit, bool excluded)
+    public int CardCount(SuitType suit, bool excluded = false)
     {
         int total = 0;
         foreach (CardScript card in cards)
@@ -816,7 +816,7 @@ public class DeckScript : MonoBehaviour, IDeck<CardScript> {
     /// </summary>
     /// <param name="arrangementType">tipo di arrangiamento (Horizon-Vert-Stack)</param>
     /// <param name="delay">tempo di delay prima di partire</param>
-    public IEnumerator Arrange(ArrangementType arrangementType, float delay)
+    public IEnumerator Arrange(ArrangementType arrangementType, float delay = 0)
     {
         // comparer distance
         if (cards.Count > 1)

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 
 public delegate void ButtonClickHandler(ButtonScript button);
 
-public delegate void CardsInputHandler(List<CardScript> cards, Vector3 position);
-
-public delegate void FacebookEventHandler(string data);
-
 /// <summary>
 /// Every server event passes its payload as object, and each handler casts it, for example to
 /// Giocatore.

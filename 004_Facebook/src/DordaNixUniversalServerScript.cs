@@ -147,7 +147,7 @@ public class DordaNixUniversalServerScript : UnitySingletonPersistent<DordaNixUn
 	{
 	}
 
-	public void Login(TipoLogin tipo, string userName, string password, Sprite avatar = null)
+	public void Login(TipoLogin tipo, string userName = null, string password = null, Sprite avatar = null)
 	{
 		loginType = tipo;
 		if (loginType == TipoLogin.DORDANIX)

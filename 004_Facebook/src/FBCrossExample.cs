@@ -164,20 +164,16 @@ public class FBCrossExample : MonoBehaviour
         cursorY += cursorYInterval;
         if (GUI.Button(new Rect(10, cursorY, 150, 30), "Feed Request"))
         {
-            // Named arguments keep the twelve parameters matched. Empty strings and null stand for
-            // fields this demo leaves unset.
-            facebook.FeedRequest(message: string.Empty,
-                                 link: "www.sample-author.example",
+            // Named arguments keep the parameters matched. Empty strings stand for fields this demo
+            // leaves unset.
+            facebook.FeedRequest(link: "www.sample-author.example",
                                  linkName: "linkName",
                                  linkCaption: "linkCaption",
-                                 linkDescripton: "linkDescripton",
+                                 linkDescription: "linkDescripton",
                                  picture: "http://www.sample-author.example/resume/images/fuwp.png",
-                                 source: string.Empty,
-                                 from: string.Empty,
+                                 mediaSource: string.Empty,
                                  to: string.Empty,
-                                 dataOptions: string.Empty,
-                                 actions: null,
-                                 completeAction: FeedRequestComplete);
+                                 callBackAction: FeedRequestComplete);
         }
 
         cursorY += cursorYInterval;
@@ -186,13 +182,13 @@ public class FBCrossExample : MonoBehaviour
             facebook.AppRequest(message: "Message",
                                 to: null,
                                 filters: null,
-                                exclude_ids: null,
+                                excludeIds: null,
                                 maxRecipients: null,
                                 title: string.Empty,
                                 data: string.Empty,
-                                action_type: string.Empty,
-                                object_id: "send",
-                                completeAction: OnAppRequest);
+                                actionType: string.Empty,
+                                objectID: "send",
+                                callBackAction: OnAppRequest);
         }
 
         cursorY += cursorYInterval;
@@ -468,16 +464,14 @@ public class FBCrossExample : MonoBehaviour
     #region Me Request
 
     /// <summary>
-    /// Unlike the FBCross calls in OnGUI, these helpers go through RequestGet with maxRetry set to
-    /// 10, and the callback may be null.
+    /// Unlike the FBCross calls in OnGUI, these helpers go through RequestGet directly, and the
+    /// callback may be null.
     /// </summary>
     public void GetMyFacebookInfo(Action<FBCrossResult> callAction = null)
     {
-        facebook.RequestGet(requestPath: "me",
-                            parameters: null,
-                            completeAction: callAction,
-                            maxRetry: 10
-                            );
+        facebook.RequestGet(function: "me",
+                            parametres: null,
+                            callBackAction: callAction);
     }
 
     public void GetMyFacebookId(Action<FBCrossResult> callAction = null)
@@ -486,20 +480,16 @@ public class FBCrossExample : MonoBehaviour
         // Limiting fields to id asks the "me" request for the id alone.
         parameters["fields"] = "id";
 
-        facebook.RequestGet(requestPath: "me",
-                            parameters: parameters,
-                            completeAction: callAction,
-                            maxRetry: 10
-                            );
+        facebook.RequestGet(function: "me",
+                            parametres: parameters,
+                            callBackAction: callAction);
     }
 
     public void GetMyFacebookPhoto(Action<FBCrossResult> callAction = null)
     {
-        facebook.RequestGet(requestPath: "me/picture",
-                            parameters: null,
-                            completeAction: callAction,
-                            maxRetry: 10
-                            );
+        facebook.RequestGet(function: "me/picture",
+                            parametres: null,
+                            callBackAction: callAction);
     }
 
     #endregion Me Request

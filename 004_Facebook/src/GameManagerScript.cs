@@ -439,12 +439,12 @@ public class GameManagerScript : MonoBehaviour
         }
 
         // generazione del mazzo
-        mainDeck.BuildNewDeck(Settings.DeckType == DeckType.FRANCESI ? cardFrancesePrefab : cardNapoletanaPrefab,
+        mainDeck.BuildNewDeck(Settings.DeckType == DeckType.FRANCESE_40 ? cardFrancesePrefab : cardNapoletanaPrefab,
             OnCardTapped,
             null,
             Settings.DeckType,
             BacksideColor.BLUE,
-            Settings.DeckType == DeckType.FRANCESI ? BacksideType.DUMMY : BacksideType.STANDARD,
+            Settings.DeckType == DeckType.FRANCESE_40 ? BacksideType.TYPE_1 : BacksideType.TYPE_1,
             cardMovementSpeed,
             25);
         mainDeck.Shuffle();
@@ -1765,7 +1765,7 @@ public class GameManagerScript : MonoBehaviour
         playerTakenDeck.AddCards(playerScopaDeck.Cards);
 
         GameScore.playerCards = playerTakenDeck.CardCount();
-        GameScore.playerDenari = playerTakenDeck.CardCount(SuitType.DENARI);
+        GameScore.playerDenari = playerTakenDeck.CardCount(SuitType.DIAMONDS_DENARI);
 
         int playerNapola = 0;
         // A napola needs the ace, 2 and 3 of denari and scores 3. It then grows by one for each
@@ -1773,15 +1773,15 @@ public class GameManagerScript : MonoBehaviour
         // without the 4 scores 3.
         if (Common.ScopaAsso)
         {
-            if (playerTakenDeck.ContainsCard(SuitType.DENARI, 1) &&
-                playerTakenDeck.ContainsCard(SuitType.DENARI, 2) &&
-                playerTakenDeck.ContainsCard(SuitType.DENARI, 3))
+            if (playerTakenDeck.ContainsCard(SuitType.DIAMONDS_DENARI, 1) &&
+                playerTakenDeck.ContainsCard(SuitType.DIAMONDS_DENARI, 2) &&
+                playerTakenDeck.ContainsCard(SuitType.DIAMONDS_DENARI, 3))
             {
                 playerNapola = 3;
 
                 for (int i = 4; i <= 10; i++)
                 {
-                    if (playerTakenDeck.ContainsCard(SuitType.DENARI, i))
+                    if (playerTakenDeck.ContainsCard(SuitType.DIAMONDS_DENARI, i))
                     {
                         playerNapola++;
                     }
@@ -1794,10 +1794,10 @@ public class GameManagerScript : MonoBehaviour
         }
 
         int playerPrimiera = 0;
-        if (playerTakenDeck.ContainsSuit(SuitType.DENARI) &&
-                playerTakenDeck.ContainsSuit(SuitType.BASTONI) &&
-                playerTakenDeck.ContainsSuit(SuitType.SPADE) &&
-                playerTakenDeck.ContainsSuit(SuitType.COPPE))
+        if (playerTakenDeck.ContainsSuit(SuitType.DIAMONDS_DENARI) &&
+                playerTakenDeck.ContainsSuit(SuitType.CLUBS_BASTONI) &&
+                playerTakenDeck.ContainsSuit(SuitType.SPADES_SPADE) &&
+                playerTakenDeck.ContainsSuit(SuitType.HEARTS_COPPE))
         {
             // Primiera is scored only when all four suits are in the pile, otherwise it stays 0.
             // For each suit the loop keeps the single best card value. Example: best cards 7, 7, 6
@@ -1852,29 +1852,29 @@ public class GameManagerScript : MonoBehaviour
         GameScore.playerPrimiera = playerPrimiera;
         GameScore.playerNapola = playerNapola;
 
-        GameScore.playerSettebello = playerTakenDeck.ContainsCard(SuitType.DENARI, 7);
+        GameScore.playerSettebello = playerTakenDeck.ContainsCard(SuitType.DIAMONDS_DENARI, 7);
 
         // punteggi giocatore 2
         GameScore.opponentScope = opponentScopaDeck.CardCount();
         opponentTakenDeck.AddCards(opponentScopaDeck.Cards);
 
         GameScore.opponentCards = opponentTakenDeck.CardCount();
-        GameScore.opponentDenari = opponentTakenDeck.CardCount(SuitType.DENARI);
+        GameScore.opponentDenari = opponentTakenDeck.CardCount(SuitType.DIAMONDS_DENARI);
 
         // playerNapola and playerPrimiera are reused here for the opponent side. They are reset to
         // 0 first so the player's values do not carry over.
         playerNapola = 0;
         if (Common.ScopaAsso)
         {
-            if (opponentTakenDeck.ContainsCard(SuitType.DENARI, 1) &&
-                opponentTakenDeck.ContainsCard(SuitType.DENARI, 2) &&
-                opponentTakenDeck.ContainsCard(SuitType.DENARI, 3))
+            if (opponentTakenDeck.ContainsCard(SuitType.DIAMONDS_DENARI, 1) &&
+                opponentTakenDeck.ContainsCard(SuitType.DIAMONDS_DENARI, 2) &&
+                opponentTakenDeck.ContainsCard(SuitType.DIAMONDS_DENARI, 3))
             {
                 playerNapola = 3;
 
                 for (int i = 4; i <= 10; i++)
                 {
-                    if (opponentTakenDeck.ContainsCard(SuitType.DENARI, i))
+                    if (opponentTakenDeck.ContainsCard(SuitType.DIAMONDS_DENARI, i))
                     {
                         playerNapola++;
                     }
@@ -1887,10 +1887,10 @@ public class GameManagerScript : MonoBehaviour
         }
 
         playerPrimiera = 0;
-        if (opponentTakenDeck.ContainsSuit(SuitType.DENARI) &&
-                opponentTakenDeck.ContainsSuit(SuitType.BASTONI) &&
-                opponentTakenDeck.ContainsSuit(SuitType.SPADE) &&
-                opponentTakenDeck.ContainsSuit(SuitType.COPPE))
+        if (opponentTakenDeck.ContainsSuit(SuitType.DIAMONDS_DENARI) &&
+                opponentTakenDeck.ContainsSuit(SuitType.CLUBS_BASTONI) &&
+                opponentTakenDeck.ContainsSuit(SuitType.SPADES_SPADE) &&
+                opponentTakenDeck.ContainsSuit(SuitType.HEARTS_COPPE))
         {
             for (var suit = 1; suit <= 4; suit++)
             {
@@ -1941,7 +1941,7 @@ public class GameManagerScript : MonoBehaviour
         GameScore.opponentPrimiera = playerPrimiera;
         GameScore.opponentNapola = playerNapola;
 
-        GameScore.opponentSettebello = opponentTakenDeck.ContainsCard(SuitType.DENARI, 7);
+        GameScore.opponentSettebello = opponentTakenDeck.ContainsCard(SuitType.DIAMONDS_DENARI, 7);
     }
 
     private void SaveProgress()
@@ -2289,7 +2289,7 @@ public class GameManagerScript : MonoBehaviour
 
         mossa.Azioni = azioni.ToArray();
 
-        DordaNixUniversalServerScript.singleton.PostMossa(mossa);
+        DordaNixUniversalServerScript.singleton.PostMossa(mossa, true);
     }
     #endregion MULTIPLAYER
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DordaNixUniversalClient;
 
 /// <summary>
 /// Login panel: starts a DordaNix or Facebook login on the persistent server script and shows a wait

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DordaNixUniversalClient;
 
 /// <summary>
 /// Main menu flow: menu, then game type, game mode, player count, then the game scene, plus

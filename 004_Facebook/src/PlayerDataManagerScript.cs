@@ -26,7 +26,7 @@ public class PlayerDataManagerScript : MonoBehaviour
 		/// Only these keys are tracked, and a missing pref starts at 0. Calling this again drops
 		/// unsaved changes.
 		/// </summary>
-		public void Initialize (string[] keys)
+		public void Initialize (params string[] keys)
 		{
 				_playerData = new Dictionary<string, int> ();
 

@@ -1,5 +1,4 @@
 using CardGames;
-using FBCross;
 using SmartLocalization;
 using System.Collections.Generic;
 using System.Linq;

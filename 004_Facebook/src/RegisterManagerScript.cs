@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using Reign;
 using System;
 using System.IO;
-using DordaNixUniversalClient;
 
 /// <summary>
 /// Registration panel: checks the form on the client, picks an avatar and sends the data to the

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DordaNixUniversalClient;
 
 /// <summary>
 /// End-of-hand score table; Start localizes labels, LoadData fills them from GameScore and starts

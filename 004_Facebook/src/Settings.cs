@@ -14,8 +14,8 @@ public static class Settings
 		{
 				_isSoundsOn = PlayerPrefsX.GetBool("IsSoundsOn", true);
 				_isMusicOn = PlayerPrefsX.GetBool("IsMusicOn", true);
-				// On first run, sounds and music are on and the deck is BaBastoniSpade.
-				_deckType = (DeckType) PlayerPrefs.GetInt("DeckType", (int)DeckType.BaBastoniSpade);
+				// On first run, sounds and music are on and the deck is NAPOLETANE.
+				_deckType = (DeckType) PlayerPrefs.GetInt("DeckType", (int)DeckType.NAPOLETANE);
 				_initialized = true;
 		}
 		

@@ -1,6 +1,5 @@
 namespace Facebook
 {
-    using FB;
     using UnityEngine;
 
     public class IOSFacebookLoader : CompiledFacebookLoader
