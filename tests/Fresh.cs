@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -16,13 +18,15 @@ static class Fresh
         Environment.SetEnvironmentVariable("STANDIN_DATA", Path.Combine(Path.GetTempPath(), "scopa-tests-" + Guid.NewGuid().ToString("N")));
     }
 
+    /// <summary>What the stand-in printed since the last start.</summary>
+    public static readonly List<string> Printed = new List<string>();
+
     public static void Start()
     {
-        StandIn.Output = line => { };
-        StandIn.Reset();
+        StandIn.Output = Printed.Add;
         PlayerPrefs.DeleteAll();
         PlayerPrefs.Save();
-        PlayerPrefs.Reload();
+        Restart();
         UnityEngine.Random.InitState(7);
     }
 
@@ -31,5 +35,22 @@ static class Fresh
     {
         StandIn.Reset();
         PlayerPrefs.Reload();
+        Settings.InitializeSettings();
+        Printed.Clear();
     }
+
+    /// <summary>Starts the host at the scene, then runs its commands.</summary>
+    public static void Host(string scene, params string[] commands)
+    {
+        global::Host.Start(scene);
+        Run(commands);
+    }
+
+    public static void Run(params string[] commands)
+    {
+        foreach (var c in commands) global::Host.Command(c);
+    }
+
+    public static bool Saw(string line) { return Printed.Contains(line); }
+    public static int Count(string line) { return Printed.Count(l => l == line); }
 }
