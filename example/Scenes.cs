@@ -6,6 +6,7 @@ using System.Reflection;
 using FBC.Core;
 using SmartLocalization.Editor;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -90,13 +91,13 @@ public static class Scenes
     }
 
     /// <summary>A UI button, with its Image and its child "Text", calling onClick.</summary>
-    public static Button Button(GameObject parent, string name, Action onClick, float x = 0, float y = 0)
+    public static Button Button(GameObject parent, string name, UnityAction onClick, float x = 0, float y = 0)
     {
         var go = Obj(name, parent, x, y);
         go.AddComponent<Image>();
         var button = go.AddComponent<Button>();
         Obj("Text", go).AddComponent<Text>().text = name;
-        if (onClick != null) button.onClick.AddListener(new UnityEngine.Events.UnityAction(onClick));
+        if (onClick != null) button.onClick.AddListener(onClick);
         return button;
     }
 
@@ -107,13 +108,13 @@ public static class Scenes
     {
         float y = 0;
         foreach (var m in methods)
-            Button(parent, m, (Action)Delegate.CreateDelegate(typeof(Action), script, m), x, y--);
+            Button(parent, m, (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), script, m), x, y--);
     }
 
     static Toggle Toggle(GameObject parent, string name, Action<bool> onValueChanged)
     {
         var toggle = Obj(name, parent).AddComponent<Toggle>();
-        toggle.onValueChanged.AddListener(new UnityEngine.Events.UnityAction<bool>(onValueChanged));
+        toggle.onValueChanged.AddListener(new UnityAction<bool>(onValueChanged));
         return toggle;
     }
 
@@ -206,7 +207,7 @@ public static class Scenes
         user.SetActive(false);
     }
 
-    static GameObject WaitPanel(GameObject panel, Action cancel)
+    static GameObject WaitPanel(GameObject panel, UnityAction cancel)
     {
         var wait = Obj("waitPanel", panel, 0, 20);
         wait.AddComponent<DeactivateMe>();
@@ -332,9 +333,13 @@ public static class Scenes
         return Prefab(card);
     }
 
+    /// <summary>The popup: its modal panel lies on the canvas before the other panels, until shown.</summary>
     static void Popup()
     {
+        var canvas = Obj("canvas");
         var popup = Fill(Make<PopupScript>("popup"));
+        popup.modalPanelObject.transform.SetParent(canvas.transform);
+        Obj("panels", canvas);
         popup.modalPanelObject.AddComponent<BringToFront>();
         foreach (var b in new Component[] { popup.leftButton, popup.centralButton, popup.rightButton, popup.titleText, popup.messageText })
             b.transform.SetParent(popup.modalPanelObject.transform);

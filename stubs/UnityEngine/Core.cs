@@ -201,6 +201,8 @@ namespace UnityEngine
         public static string CurrentScene { get; private set; }
         public static bool QuitRequested { get; internal set; }
         public static float FrameTime = 0.05f;
+        /// <summary>Game time adds up in floats: a timer due within this much of now is due.</summary>
+        const float Epsilon = 0.001f;
 
         public static void Print(string line) { Output?.Invoke(line); }
 
@@ -237,7 +239,11 @@ namespace UnityEngine
         /// <summary>Clears every object and timer: a fresh engine, for a new run in the same process.</summary>
         public static void Reset()
         {
-            foreach (var go in objects.ToList()) go.destroyed = true;
+            foreach (var go in objects.ToList())
+            {
+                go.destroyed = true;
+                foreach (var c in go.components) c.destroyed = true;
+            }
             objects.Clear(); invokes.Clear(); destroys.Clear(); timers.Clear();
             pendingScene = null; CurrentScene = null; QuitRequested = false;
             Time.time = 0; Input.Clear(); GUI.Clear();
@@ -252,12 +258,12 @@ namespace UnityEngine
                 if (!b.started && b.gameObject.activeInHierarchy && b.enabled) { b.started = true; Call(b, "Start"); }
             foreach (var b in LiveBehaviours())
                 if (b.gameObject.activeInHierarchy && b.enabled) Call(b, "Update");
-            foreach (var p in invokes.Where(p => p.time <= Time.time).OrderBy(p => p.time).ToList())
+            foreach (var p in invokes.Where(p => p.time <= Time.time + Epsilon).OrderBy(p => p.time).ToList())
             {
                 if (!invokes.Remove(p)) continue;
                 if (!p.target.destroyed) Call(p.target, p.method);
             }
-            foreach (var t in timers.Where(t => t.time <= Time.time).ToList()) { timers.Remove(t); t.action(); }
+            foreach (var t in timers.Where(t => t.time <= Time.time + Epsilon).ToList()) { timers.Remove(t); t.action(); }
             foreach (var b in LiveBehaviours().OfType<MonoBehaviour>())
                 foreach (var co in b.coroutines.ToList())
                     if (!co.done && Ready(co)) Step(co);
@@ -353,7 +359,7 @@ namespace UnityEngine
         {
             switch (co.waiting)
             {
-                case float until: return Time.time >= until;
+                case float until: return Time.time + Epsilon >= until;
                 case Coroutine inner: return inner.done;
                 case WWW www: return www.isDone;
                 default: return true;
