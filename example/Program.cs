@@ -30,8 +30,14 @@ public static class Host
         StandIn.RunFrame();
     }
 
-    /// <summary>Carries out one command line, then lets a frame run.</summary>
+    /// <summary>Carries out one command line, then lets a frame run. A script's exception is logged, as the engine does.</summary>
     public static void Command(string line)
+    {
+        try { Run(line); }
+        catch (Exception e) { Debug.LogException(e); }
+    }
+
+    static void Run(string line)
     {
         var parts = line.Trim().Split(new[] { ' ' }, 2);
         string verb = parts[0], rest = parts.Length > 1 ? parts[1].Trim() : "";
@@ -72,12 +78,13 @@ public static class Host
         return found;
     }
 
-    /// <summary>The interactable button wired to METHOD (or SCRIPT.METHOD), or named so.</summary>
+    /// <summary>The interactable button wired to METHOD (or SCRIPT.METHOD), or named so, or whose label starts so.</summary>
     static void Press(string what)
     {
         var target = what.Split('.');
         var button = Find<Button>(b => b.interactable && (b.name == what || b.onClick.Listeners.Any(l =>
-            l.Method.Name == target.Last() && (target.Length == 1 || l.Target?.GetType().Name == target[0]))));
+            l.Method.Name == target.Last() && (target.Length == 1 || l.Target?.GetType().Name == target[0]))
+            || (b.GetComponentInChildren<Text>()?.text ?? "").StartsWith(what)));
         if (button == null) return;
         StandIn.Print("[host] press " + button.name);
         button.onClick.Invoke();

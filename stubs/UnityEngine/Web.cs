@@ -103,8 +103,9 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// One HTTP request: GET without post data, POST with it. isDone waits for the answer, so a
-    /// script that polls it sees the request finish in the frame it first asks.
+    /// One HTTP request: GET without post data, POST with it (as a urlencoded form unless the headers
+    /// say otherwise). isDone waits for the answer, so a script that polls it sees the request
+    /// finish in the frame it first asks.
     /// </summary>
     public class WWW : IDisposable
     {
@@ -121,7 +122,11 @@ namespace UnityEngine
         {
             this.url = url;
             var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, Route(url));
-            if (postData != null) request.Content = new ByteArrayContent(postData);
+            if (postData != null)
+            {
+                request.Content = new ByteArrayContent(postData);
+                request.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
+            }
             foreach (var h in headers ?? new Dictionary<string, string>())
             {
                 if (h.Key.StartsWith("Content-", StringComparison.OrdinalIgnoreCase))
