@@ -18,6 +18,20 @@ static class Fresh
         Environment.SetEnvironmentVariable("STANDIN_DATA", Path.Combine(Path.GetTempPath(), "scopa-tests-" + Guid.NewGuid().ToString("N")));
     }
 
+    static Microsoft.AspNetCore.Builder.WebApplication server;
+
+    /// <summary>Starts the stand-in server once, on a free loopback port, and points STANDIN_SERVER at it.</summary>
+    public static string Online()
+    {
+        if (server == null)
+        {
+            server = StandInServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            server.StartAsync().Wait();
+            Environment.SetEnvironmentVariable("STANDIN_SERVER", server.Urls.First());
+        }
+        return server.Urls.First();
+    }
+
     /// <summary>What the stand-in printed since the last start.</summary>
     public static readonly List<string> Printed = new List<string>();
 
@@ -34,6 +48,7 @@ static class Fresh
     public static void Restart()
     {
         StandIn.Reset();
+        Facebook.FB.Logout();
         PlayerPrefs.Reload();
         Settings.InitializeSettings();
         Printed.Clear();

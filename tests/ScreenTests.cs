@@ -178,7 +178,7 @@ public class ScreenTests
     {
         Fresh.Start();
         Fresh.Host("MenuScene", "wait 2.5", "press RegisterButton");
-        Assert.False(Object.FindObjectsOfType<Transform>().Any(t => t.name == "waitPanel"));
+        Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "waitPanel");
         Fresh.Run("type emailField a@b.it", "key Tab");
         Assert.Equal("passwordField", EventSystem.current.currentSelectedGameObject.name);
         Fresh.Run("key Tab");

@@ -149,6 +149,7 @@ namespace FBC.Core
 				instance.facebookAppId = facebookAppId;
 				instance.redirectUri = redirectUrl;
 				instance.actionManager = new ActionManager();
+				_ = FBCrossHelper.Instance;
 
 				if(isLoadExistingSession)
 				{
@@ -160,6 +161,7 @@ namespace FBC.Core
 					if(instance.facebookAppId != facebookAppId)
 					{
 						instance.LogOut ();
+						instance.facebookAppId = facebookAppId;
 						Logger.Log ("Facebook app id is changed. Session is expired.");
 					}
 					else if (instance.IsLoggedIn && instance.expiresIn <DateTime.UtcNow)  
@@ -214,10 +216,15 @@ namespace FBC.Core
 			if(string.IsNullOrEmpty (permissions))	throw new NullReferenceException ("Permissions can not NULL or Empty");
 
 			string callBackActionStr = actionManager.PushAction(callBackAction);
+			FBCrossHelper.Instance.OpenWebView (GetFacebookLoginUrl (permissions), redirectUri, helperLoginCallBackFunction, callBackActionStr);
 		}
 
 		public void LogOut ()
 		{
+			accessToken = string.Empty;
+			expiresIn = DateTime.MinValue;
+			PlayerPrefs.DeleteKey (facebookPlayerPrefsDataKey);
+			PlayerPrefs.Save ();
 		}
 			
 		/// <summary>
@@ -278,6 +285,7 @@ namespace FBC.Core
 			}
 
 			string callBackActionStr = actionManager.PushAction (callBackAction);
+			FBCrossHelper.Instance.Request (url, true, byteData, callBackActionStr, timeOut);
 		}
 
 		private void RequestGetCross(string url,Action<FBCrossResult> callBackAction,int timeOut)
@@ -288,6 +296,7 @@ namespace FBC.Core
 				return;
 			}
 			string callBackActionStr = actionManager.PushAction (callBackAction);
+			FBCrossHelper.Instance.Request (url, false, null, callBackActionStr, timeOut);
 		}
 
 		/// <summary>
@@ -300,6 +309,7 @@ namespace FBC.Core
 		{
 			// Only CallResponseLoginComplete in this class sets this back to false.
 			isDialogInProgress = true;	
+			FBCrossHelper.Instance.OpenWebView (FacebookDialogUrl + method + "?" + BuildParams (param), redirectUri, helperCallBackFunction, callBackActionStr);
 		}
 
 		/// <summary>

@@ -91,7 +91,7 @@ public class Backend
         };
     }
 
-    public void Map(WebApplication app, Facebook facebook)
+    public void Map(WebApplication app, Graph facebook)
     {
         app.MapPost("/token", Open(r =>
         {
@@ -119,10 +119,10 @@ public class Backend
         app.MapPost("/api/account/RegisterExternalToken", Open(r =>
         {
             if (facebook.Check(r.Form("Token")) == null) return Fail("Invalid external token.");
-            var p = players.FirstOrDefault(x => x.Email == Facebook.Email);
+            var p = players.FirstOrDefault(x => x.Email == Graph.Email);
             if (p == null)
             {
-                p = new Player { Id = players.Count + 1, Email = Facebook.Email, Nome = r.Form("Nome") ?? "", Cognome = r.Form("Cognome") ?? "", Lingua = r.Form("Lingua") };
+                p = new Player { Id = players.Count + 1, Email = Graph.Email, Nome = r.Form("Nome") ?? "", Cognome = r.Form("Cognome") ?? "", Lingua = r.Form("Lingua") };
                 players.Add(p);
             }
             return Results.Json(new { token_type = "bearer", access_token = NewToken(p), userName = p.Email, id = p.Id });

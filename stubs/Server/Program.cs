@@ -25,7 +25,7 @@ public static class StandInServer
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         var app = builder.Build();
         var backend = new Backend();
-        var facebook = new Facebook();
+        var facebook = new Graph();
 
         // Graph and dialog paths may carry a version (/v2.2/me): it is dropped.
         app.Use((context, next) =>
@@ -34,6 +34,7 @@ public static class StandInServer
             if (m.Success) context.Request.Path = m.Groups[1].Value;
             return next(context);
         });
+        app.UseRouting();
         backend.Map(app, facebook);
         facebook.Map(app);
 

@@ -94,6 +94,7 @@ namespace UnityEngine
         }
 
         public void SendMessage(string methodName) { StandIn.Call(this, methodName); }
+        public void SendMessage(string methodName, object value) { StandIn.Call(this, methodName, value); }
     }
 
     public class Component : Object
@@ -324,26 +325,26 @@ namespace UnityEngine
             if (b is MonoBehaviour m && !b.gameObject.activeInHierarchy) m.StopAllCoroutines();
         }
 
-        internal static void Call(object target, string method)
+        internal static void Call(object target, string method, object value = null)
         {
             if (target is GameObject go)
             {
-                foreach (var c in go.components.ToList()) Call(c, method);
+                foreach (var c in go.components.ToList()) Call(c, method, value);
                 return;
             }
-            var key = (target.GetType(), method);
+            var key = (target.GetType(), method + (value == null ? "" : ":" + value.GetType().Name));
             if (!methods.TryGetValue(key, out var m))
-                methods[key] = m = FindMethod(target.GetType(), method);
+                methods[key] = m = FindMethod(target.GetType(), method, value == null ? Type.EmptyTypes : new[] { value.GetType() });
             if (m == null) return;
-            try { var r = m.Invoke(target, null); if (r is IEnumerator e && target is MonoBehaviour mb) mb.StartCoroutine(e); }
+            try { var r = m.Invoke(target, value == null ? null : new[] { value }); if (r is IEnumerator e && target is MonoBehaviour mb) mb.StartCoroutine(e); }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
         }
 
-        static MethodInfo FindMethod(Type type, string method)
+        static MethodInfo FindMethod(Type type, string method, Type[] parameters)
         {
             for (; type != null; type = type.BaseType)
             {
-                var m = type.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                var m = type.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
                 if (m != null) return m;
             }
             return null;
@@ -375,7 +376,7 @@ namespace UnityEngine
                 bool more;
                 var top = co.stack.Peek();
                 try { more = top.MoveNext(); }
-                catch (Exception ex) { Debug.LogException(ex); more = false; co.stack.Clear(); }
+                catch (Exception ex) { Debug.LogException(ex); co.stack.Clear(); break; }
                 if (co.done) return;
                 if (!more) { co.stack.Pop(); continue; }
                 var y = top.Current;

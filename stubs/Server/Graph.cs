@@ -6,7 +6,7 @@ using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
-public class Facebook
+public class Graph
 {
     public const string UserId = "10001";
     public const int TokenSeconds = 5183999;
