@@ -17,25 +17,29 @@ public class GameTests
     }
 
     /// <summary>
-    /// Plays on by tapping, as a player who waits for the dealt cards to turn face up: a card to
-    /// choose when the table offers a choice, else the player's first card.
+    /// One tap of a player who waits for the dealt cards to turn face up: a card to choose when the
+    /// table offers a choice, else the player's first card on the player's turn. False when there
+    /// is nothing to tap.
     /// </summary>
+    internal static bool Tap(GameManagerScript game)
+    {
+        var hand = game.playerDecks[0].Cards;
+        var played = hand.FirstOrDefault(c => c.IsHighlighted);
+        var offered = game.bankDecks.SelectMany(d => d.Cards).Where(c => c.isVibrating).ToList();
+        var group = played == null ? null : offered.SubSetsOf().FirstOrDefault(g => g.Sum(c => c.Value) == played.Value && offered.Where(c => c.IsHighlighted).All(g.Contains));
+        var choice = group?.FirstOrDefault(c => !c.IsHighlighted);
+        if (choice != null) Fresh.Run("card " + choice.Id);
+        else if (game.GetComponent<CardsInputManagerScript>().IsInputEnabled && game.playerSittings[0].IsSelected && hand.Count > 0
+            && hand.All(c => c.CurrentOrientation == Orientation.FRONSIDE && c.State == CardState.IDLE)) Fresh.Run("card " + hand[0].Id);
+        else return false;
+        return true;
+    }
+
     static void PlayUntilScore(GameManagerScript game, int maxSteps = 600)
     {
         var popup = game.scorePopup.GetComponent<Animator>();
-        var input = game.GetComponent<CardsInputManagerScript>();
         for (int i = 0; i < maxSteps && !popup.history.Contains("trigger pauseEnter"); i++)
-        {
-            var hand = game.playerDecks[0].Cards;
-            var played = hand.FirstOrDefault(c => c.IsHighlighted);
-            var offered = game.bankDecks.SelectMany(d => d.Cards).Where(c => c.isVibrating).ToList();
-            var group = played == null ? null : offered.SubSetsOf().FirstOrDefault(g => g.Sum(c => c.Value) == played.Value && offered.Where(c => c.IsHighlighted).All(g.Contains));
-            var choice = group?.FirstOrDefault(c => !c.IsHighlighted);
-            if (choice != null) Fresh.Run("card " + choice.Id);
-            else if (input.IsInputEnabled && game.playerSittings[0].IsSelected && hand.Count > 0
-                && hand.All(c => c.CurrentOrientation == Orientation.FRONSIDE && c.State == CardState.IDLE)) Fresh.Run("card " + hand[0].Id);
-            else Fresh.Run("wait 0.5");
-        }
+            if (!Tap(game)) Fresh.Run("wait 0.5");
     }
 
     [Fact]

@@ -200,4 +200,98 @@ public class OnlineTests
         Fresh.Run("press HomeButton", "wait 1.5");
         Assert.Equal("MenuScene", StandIn.CurrentScene);
     }
+
+    static Dictionary<string, object> Object(string json) { return (Dictionary<string, object>)Json.Deserialize(json); }
+
+    [Fact]
+    public void TwoPlayersJoinATableAndPlayAHandInTurn()
+    {
+        var (anna, bruno) = (new Player("Anna"), new Player("Bruno"));
+        var table = bruno.Join(12);
+        Menu();
+        Login(anna.Email);
+        Fresh.Run("press PlayButton", "press ScopaClassicaButton", "press MultiPlayerButton", "press TwoPlayersButton", "wait 7");
+        var game = GameManagerScript.singleton;
+        Assert.Equal(table, DordaNixUniversalServerScript.singleton.TavoloCorrente);
+        Assert.Equal(2, game.playersPanel.players.Count);
+        Fresh.Run("wait 10");
+
+        var azione = (List<object>)Json.Deserialize((string)Object(anna.Get("api/partite/partita/" + table + "/mossa/1"))["azione"]);
+        var deck = ((List<object>)((Dictionary<string, object>)azione[0])["Valore"]).Select(Convert.ToInt32).ToList();
+        Assert.Equal(deck.Skip(34).OrderBy(i => i), game.playerDecks[0].Cards.Concat(game.playerDecks[2].Cards).Select(c => c.Id).OrderBy(i => i));
+        Assert.Equal(deck.Skip(30).Take(4).OrderBy(i => i), game.bankDecks.SelectMany(d => d.Cards).Select(c => c.Id).OrderBy(i => i));
+        Assert.Equal("Bruno Test", game.playerSittings[2].playerNameText.text);
+
+        GameScore.playerPreviousScore = 20;
+        var popup = game.scorePopup.GetComponent<Animator>();
+        int brunoMoves = 0;
+        for (int i = 0; i < 600 && !popup.history.Contains("trigger pauseEnter"); i++)
+        {
+            bool brunoToPlay = ((List<object>)Object(bruno.Get("api/partite/partita/" + table))["giocatori"]).Cast<Dictionary<string, object>>()
+                .Any(g => Convert.ToInt32(g["id"]) == bruno.Id && (bool)g["diTurno"]);
+            if (GameTests.Tap(game)) Fresh.Run("wait 1");
+            else if (brunoToPlay && game.playerSittings[2].IsSelected && game.playerDecks[2].CardCount() > 0)
+            {
+                var card = game.playerDecks[2].Cards[0];
+                bruno.Play(table, "[{\"Comando\":\"CartaGiocata\",\"Valore\":" + card.Id + "}]");
+                brunoMoves++;
+                for (int w = 0; w < 40 && card.parentDeck == game.playerDecks[2]; w++) Fresh.Run("wait 0.5");
+            }
+            else Fresh.Run("wait 0.5");
+        }
+
+        Assert.Contains("trigger pauseEnter", popup.history);
+        Assert.Equal(1, GameScore.winnerId);
+        Fresh.Run("wait 1");
+        Assert.Equal(18, brunoMoves);
+        Assert.Equal(40, GameScore.playerCards + GameScore.opponentCards);
+        var moves = Enumerable.Range(2, 36).Select(n => Object(bruno.Get("api/partite/partita/" + table + "/mossa/" + n))).ToList();
+        Assert.Equal(18, moves.Count(m => Convert.ToInt32(m["giocatoreId"]) == anna.Id));
+        var chart = ((List<object>)Json.Deserialize(anna.Get("api/classifiche/1/0"))).Cast<Dictionary<string, object>>();
+        Assert.Equal(1L, chart.Single(r => Convert.ToInt32(r["giocatoreId"]) == anna.Id)["partiteVinte"]);
+        Assert.Equal(0L, chart.Single(r => Convert.ToInt32(r["giocatoreId"]) == bruno.Id)["partiteVinte"]);
+    }
+
+    [Fact]
+    public void ProcessingMoveSkipsOwnMovesAndAppliesTheOthers()
+    {
+        var anna = new Player("Anna");
+        Menu();
+        Login(anna.Email);
+        Fresh.Run("press PlayButton", "press ScopaClassicaButton", "press MultiPlayerButton", "press TwoPlayersButton", "wait 5");
+        var game = GameManagerScript.singleton;
+        var server = DordaNixUniversalServerScript.singleton;
+        Assert.NotNull(server.TavoloCorrente);
+        server.StopPolling();
+        void Process(int player, params (string command, object value)[] actions)
+        {
+            var mossa = new Mossa { GiocatoreId = player, Azioni = actions.Select(a => new Dictionary<string, object> { { "Comando", a.command }, { "Valore", a.value } }).ToArray() };
+            typeof(GameManagerScript).GetMethod("ProcessingMove", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, new object[] { mossa });
+            server.StopPolling();
+            Fresh.Run("wait 4");
+        }
+
+        Process(anna.Id, ("MazzoIniziale", Enumerable.Range(1, 40).Select(i => (object)(long)i).ToList()));
+        Fresh.Run("wait 6");
+        Assert.Equal(new[] { 40, 38, 36 }, game.playerDecks[0].Cards.Select(c => c.Id).OrderByDescending(i => i));
+        Assert.Equal(4, game.bankDecks.Sum(d => d.CardCount()));
+        game.playerDecks[2].GiocatoreId = 77;
+        int sequence = server.mossaCorrente;
+
+        Process(anna.Id, ("CartaGiocata", 40L));
+        Assert.Equal(sequence + 1, server.mossaCorrente);
+        Assert.Equal(3, game.playerDecks[0].CardCount());
+
+        Process(77, ("CartaGiocata", 39L));
+        Assert.Contains(game.bankDecks.SelectMany(d => d.Cards), c => c.Id == 39);
+        Assert.Equal(2, game.playerDecks[2].CardCount());
+
+        var taken = game.bankDecks.SelectMany(d => d.Cards).First(c => c.Id != 39);
+        Process(77, ("CartaGiocata", 37L), ("CartePrese", new List<object> { (long)taken.Id }));
+        Assert.Equal(new[] { 37, taken.Id }.OrderBy(i => i), game.opponentTakenDeck.Cards.Concat(game.opponentScopaDeck.Cards).Select(c => c.Id).OrderBy(i => i));
+
+        Process(77, ("Abbandono", "Bruno Test"));
+        Assert.True(PopupScript.Instance().modalPanelObject.activeSelf);
+        Assert.Equal("Bruno Test has left the game.", PopupScript.Instance().messageText.text);
+    }
 }

@@ -1676,6 +1676,16 @@ public class GameManagerScript : MonoBehaviour
 
         ScoreCalculation();
 
+        // The winners' ids are read from the seats before ClearSittings resets them.
+        if (Common.GameMode == GameModes.MULTIPLAYER)
+        {
+            var winnerIds = GetWinnersId();
+            if (winnerIds != string.Empty)
+            {
+                StartCoroutine(DordaNixUniversalServerScript.singleton.PostFinePartita(winnerIds));
+            }
+        }
+
         // A non-zero winnerId means the whole match is decided: 1 for the local side, -1 for the
         // opponents. The save is cleared and the seats reset only then.
         if (GameScore.winnerId != 0)
@@ -1687,15 +1697,6 @@ public class GameManagerScript : MonoBehaviour
 
             GameDataManagerScript.singleton.Clear(GetGameName());
             ClearSittings();
-        }
-
-        if (Common.GameMode == GameModes.MULTIPLAYER)
-        {
-            var winnerIds = GetWinnersId();
-            if (winnerIds != string.Empty)
-            {
-                StartCoroutine(DordaNixUniversalServerScript.singleton.PostFinePartita(winnerIds));
-            }
         }
 
         SoundsManagerScript.singleton.PlaySound("popup", 0f);
