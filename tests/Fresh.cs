@@ -49,6 +49,7 @@ static class Fresh
     {
         StandIn.Reset();
         Facebook.FB.Logout();
+        FBC.Core.FBCross.Dispose();
         PlayerPrefs.Reload();
         Settings.InitializeSettings();
         Printed.Clear();
