@@ -149,7 +149,7 @@ public static class Host
             lines.Add("gui texture " + g.name + ": " + g.texture.width + "x" + g.texture.height);
         foreach (var d in UnityEngine.Object.FindObjectsOfType<DeckScript>().Where(d => d.Cards.Count > 0))
             lines.Add("deck " + d.name + ": " + string.Join(" ", d.Cards.Select(c =>
-                c.Id + ":" + c.Value + " " + c.Suit.ToString().Split('_').Last() + (c.CurrentOrientation == Orientation.FRONSIDE ? " up" : " down") + (c.IsHighlighted ? " raised" : "") + (c.isVibrating ? " choose" : ""))));
+                c.Id + ":" + c.Value + " " + c.Suit.ToString().Split('_').Last() + (c.CurrentOrientation == Orientation.FRONSIDE ? " up" : " down") + (c.IsHighlighted ? " raised" : "") + (c.isVibrating ? " choose" : "") + (c.State != CardState.IDLE ? " moving" : ""))));
         foreach (var g in GUI.LastFrame) lines.Add("gui " + g.Replace("\n", " / "));
         foreach (var l in lines) StandIn.Print(l);
     }

@@ -17,7 +17,7 @@ public class GameTests
     }
 
     /// <summary>
-    /// One tap of a player who waits for the dealt cards to turn face up: a card to choose when the
+    /// One tap of a player who waits for the dealt cards to turn face up and the table to settle: a card to choose when the
     /// table offers a choice, else the player's first card on the player's turn. False when there
     /// is nothing to tap.
     /// </summary>
@@ -30,7 +30,8 @@ public class GameTests
         var choice = group?.FirstOrDefault(c => !c.IsHighlighted);
         if (choice != null) Fresh.Run("card " + choice.Id);
         else if (game.GetComponent<CardsInputManagerScript>().IsInputEnabled && game.playerSittings[0].IsSelected && hand.Count > 0
-            && hand.All(c => c.CurrentOrientation == Orientation.FRONSIDE && c.State == CardState.IDLE)) Fresh.Run("card " + hand[0].Id);
+            && hand.All(c => c.CurrentOrientation == Orientation.FRONSIDE && c.State == CardState.IDLE)
+            && game.bankDecks.All(d => d.Cards.All(c => c.State == CardState.IDLE))) Fresh.Run("card " + hand[0].Id);
         else return false;
         return true;
     }
