@@ -118,9 +118,16 @@ public static class Scenes
         return toggle;
     }
 
-    static InputField Field(GameObject parent, string name, float x, float y)
+    /// <summary>A panel with its animator and Tab navigation, and its input fields one under the other.</summary>
+    static T Panel<T>(string name, float x, params string[] fields) where T : MonoBehaviour
     {
-        return Obj(name, parent, x, y).AddComponent<InputField>();
+        var panel = Obj(name, null, x);
+        panel.AddComponent<Animator>();
+        panel.AddComponent<InputNavigator>();
+        var script = panel.AddComponent<T>();
+        float y = 10;
+        foreach (var f in fields) typeof(T).GetField(f).SetValue(script, Obj(f, panel, 0, y--).AddComponent<InputField>());
+        return script;
     }
 
     static Sprite Blank(string name)
@@ -177,27 +184,14 @@ public static class Scenes
         user.transform.FindChild("avatarImage").GetComponent<Image>().sprite = userScript.defaultUserImage;
 
         // the login and register panels, off to the side so that Tab moves among their own fields
-        var login = Obj("loginPanel", null, 100);
-        login.AddComponent<Animator>();
-        login.AddComponent<InputNavigator>();
-        var loginScript = login.AddComponent<LoginManagerScript>();
-        loginScript.loginUsernameField = Field(login, "loginUsernameField", 0, 10);
-        loginScript.loginPasswordField = Field(login, "loginPasswordField", 0, 9);
-        Buttons(loginScript, login, 0, "DordaNixLoginButton", "FacebookLoginButton", "OpenRegisterPanelButton", "CancelButton");
-        loginScript.waitPanel = WaitPanel(login, loginScript.WaitPanelCancelButton);
-
-        var register = Obj("registerPanel", null, 200);
-        register.AddComponent<Animator>();
-        register.AddComponent<InputNavigator>();
-        var registerScript = register.AddComponent<RegisterManagerScript>();
-        registerScript.emailField = Field(register, "emailField", 0, 10);
-        registerScript.passwordField = Field(register, "passwordField", 0, 9);
-        registerScript.confirmPasswordField = Field(register, "confirmPasswordField", 0, 8);
-        registerScript.firstnameField = Field(register, "firstnameField", 0, 7);
-        registerScript.lastnameField = Field(register, "lastnameField", 0, 6);
-        Buttons(registerScript, register, 0, "RegisterButton", "SetAvatar", "CancelButton");
-        registerScript.waitPanel = WaitPanel(register, registerScript.WaitPanelCancelButton);
+        var loginScript = Panel<LoginManagerScript>("loginPanel", 100, "loginUsernameField", "loginPasswordField");
+        Buttons(loginScript, loginScript.gameObject, 0, "DordaNixLoginButton", "FacebookLoginButton", "OpenRegisterPanelButton", "CancelButton");
+        loginScript.waitPanel = WaitPanel(loginScript.gameObject, loginScript.WaitPanelCancelButton);
+        var registerScript = Panel<RegisterManagerScript>("registerPanel", 200, "emailField", "passwordField", "confirmPasswordField", "firstnameField", "lastnameField");
+        Buttons(registerScript, registerScript.gameObject, 0, "RegisterButton", "SetAvatar", "CancelButton");
+        registerScript.waitPanel = WaitPanel(registerScript.gameObject, registerScript.WaitPanelCancelButton);
         Fill(registerScript);
+        GameObject login = loginScript.gameObject, register = registerScript.gameObject;
 
         loginScript.registerPanel = register;
         userScript.loginPanel = login;
