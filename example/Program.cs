@@ -150,6 +150,8 @@ public static class Host
         foreach (var d in UnityEngine.Object.FindObjectsOfType<DeckScript>().Where(d => d.Cards.Count > 0))
             lines.Add("deck " + d.name + ": " + string.Join(" ", d.Cards.Select(c =>
                 c.Id + ":" + c.Value + " " + c.Suit.ToString().Split('_').Last() + (c.CurrentOrientation == Orientation.FRONSIDE ? " up" : " down") + (c.IsHighlighted ? " raised" : "") + (c.isVibrating ? " choose" : "") + (c.State != CardState.IDLE ? " moving" : ""))));
+        foreach (var list in GameObject.FindGameObjectsWithTag("ListItem").Select(g => g.transform.parent).Where(p => p != null).Distinct())
+            lines.Add("list " + Path(list) + ": " + string.Join(", ", Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).gameObject.name.Replace("(Clone)", ""))));
         foreach (var g in GUI.LastFrame) lines.Add("gui " + g.Replace("\n", " / "));
         foreach (var l in lines) StandIn.Print(l);
     }
