@@ -28,7 +28,6 @@ namespace SimpleJSON
     {
         readonly List<JSONNode> items;
         internal JSONArray(List<JSONNode> items) { this.items = items; }
-        public int Count { get { return items.Count; } }
         public IEnumerator<JSONNode> GetEnumerator() { return items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

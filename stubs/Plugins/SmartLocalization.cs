@@ -25,7 +25,6 @@ namespace SmartLocalization
         public static LanguageManager Instance { get { return instance ??= new LanguageManager(); } }
         public static bool HasInstance { get { return instance != null; } }
         public event ChangeLanguageEventHandler OnChangeLanguage;
-        public SmartCultureInfo CurrentlyLoadedCulture { get; private set; }
 
         LanguageManager() { Load(new SmartCultureInfo(DefaultLanguage)); }
 
@@ -46,7 +45,6 @@ namespace SmartLocalization
             var file = Resources.Load<TextAsset>("Localization/" + cultureInfo.languageCode);
             if (file == null) return false;
             texts = JsonSerializer.Deserialize<Dictionary<string, string>>(file.text);
-            CurrentlyLoadedCulture = cultureInfo;
             return true;
         }
 

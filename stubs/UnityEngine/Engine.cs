@@ -13,7 +13,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { StandIn.Print("[log] " + message); }
-        public static void LogWarning(object message) { StandIn.Print("[warning] " + message); }
         public static void LogError(object message) { StandIn.Print("[error] " + message); }
         public static void LogException(Exception exception)
         {
@@ -316,11 +315,10 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture as Texture2D, rect = rect, name = texture?.name ?? "" };
+            return new Sprite { texture = texture as Texture2D, name = texture?.name ?? "" };
         }
     }
 

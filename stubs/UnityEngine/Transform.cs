@@ -41,7 +41,6 @@ namespace UnityEngine
         }
 
         public Transform FindChild(string name) { return children.FirstOrDefault(c => c.gameObject.name == name); }
-        public Transform Find(string name) { return FindChild(name); }
         public Transform GetChild(int index) { return children[index]; }
         public void Rotate(float x, float y, float z) { eulerAngles += new Vector3(x, y, z); }
 

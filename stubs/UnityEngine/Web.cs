@@ -45,7 +45,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Values[key] = "i:" + value; }
         public static string GetString(string key, string defaultValue = "") { return Get(key, 's') ?? defaultValue; }
         public static void SetString(string key, string value) { Values[key] = "s:" + value; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); }
         public static void DeleteAll() { Values.Clear(); }
 
@@ -107,7 +106,7 @@ namespace UnityEngine
     /// say otherwise). isDone waits for the answer, so a script that polls it sees the request
     /// finish in the frame it first asks.
     /// </summary>
-    public class WWW : IDisposable
+    public class WWW
     {
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.All });
         readonly Task task;
@@ -166,6 +165,5 @@ namespace UnityEngine
         public byte[] bytes { get { return isDone ? bytes_ : new byte[0]; } }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
         public Texture2D texture { get { return texture_ ??= isDone ? Texture2D.Decode(bytes_) : null; } }
-        public void Dispose() { }
     }
 }
