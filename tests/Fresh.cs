@@ -50,6 +50,10 @@ static class Fresh
         StandIn.Reset();
         Facebook.FB.Logout();
         FBC.Core.FBCross.Dispose();
+        Common.ScopaAsso = Common.Scientifico = false;
+        Common.numberOfPlayers = 2;
+        Common.GameMode = GameModes.SINGLEPLAYER;
+        typeof(DordaNixUniversalServerScript).GetField("token", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         PlayerPrefs.Reload();
         Settings.InitializeSettings();
         Printed.Clear();

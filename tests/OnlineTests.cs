@@ -232,6 +232,7 @@ public class OnlineTests
             if (GameTests.Tap(game)) Fresh.Run("wait 1");
             else if (brunoToPlay && game.playerSittings[2].IsSelected && game.playerDecks[2].CardCount() > 0)
             {
+                Fresh.Run("wait 3");
                 var card = game.playerDecks[2].Cards[0];
                 bruno.Play(table, "[{\"Comando\":\"CartaGiocata\",\"Valore\":" + card.Id + "}]");
                 brunoMoves++;
