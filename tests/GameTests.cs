@@ -264,4 +264,19 @@ public class GameTests
         Assert.Equal(4, game.bankDecks.Count(d => d.CardCount() > 0));
         Assert.Equal(30, game.mainDeck.CardCount());
     }
+
+    [Fact]
+    public void ALaterRoundWithNoCapturesYetDealsNoOpeningTableCards()
+    {
+        var game = TestGame(2, false);
+        var handCards = game.playerDecks.SelectMany(d => d.Cards).ToList();
+        for (int i = 0; i < handCards.Count; i++) handCards[i].MoveToDeck(game.bankDecks[4 + i], Vector3.zero);
+
+        Call(game, "Distribute");
+        Fresh.Run("wait 4");
+
+        Assert.Equal(10, game.bankDecks.Sum(d => d.CardCount()));
+        Assert.Equal(24, game.mainDeck.CardCount());
+        Assert.Equal(3, game.playerDecks[0].CardCount());
+    }
 }

@@ -855,9 +855,9 @@ public class GameManagerScript : MonoBehaviour
         else
         {
             // The four opening table cards are laid out only on the very first deal of a hand,
-            // when neither side has taken anything yet. The scientifico variant never puts opening
-            // cards on the table.
-            if (!Common.Scientifico && opponentTakenDeck.CardCount() == 0 && playerTakenDeck.CardCount() == 0)
+            // when the table is empty and neither side has taken anything yet. The scientifico
+            // variant never puts opening cards on the table.
+            if (!Common.Scientifico && opponentTakenDeck.CardCount() == 0 && playerTakenDeck.CardCount() == 0 && GetBankCards() == null)
             {
                 StartCoroutine(ShowBankCards());
             }
