@@ -25,6 +25,7 @@ static class Fresh
     {
         if (server == null)
         {
+            Environment.SetEnvironmentVariable("STANDIN_SEED", "7");
             server = StandInServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
             server.StartAsync().Wait();
             Environment.SetEnvironmentVariable("STANDIN_SERVER", server.Urls.First());

@@ -50,7 +50,7 @@ public class Backend
     readonly List<Player> players = new List<Player>();
     readonly Dictionary<string, Player> tokens = new Dictionary<string, Player>();
     readonly List<Table> tables = new List<Table>();
-    readonly Random random = new Random();
+    readonly Random random = int.TryParse(Environment.GetEnvironmentVariable("STANDIN_SEED"), out int seed) ? new Random(seed) : new Random();
     int tableNumber;
 
     static IResult Fail(string message, int status = 400) { return Results.Json(new { Message = message }, statusCode: status); }
