@@ -6,9 +6,10 @@ using Xunit;
 
 public class GameTests
 {
-    static GameManagerScript StartGame(string variantButton, string playersButton = "TwoPlayersButton")
+    static GameManagerScript StartGame(string variantButton, string playersButton = "TwoPlayersButton", int seed = 7)
     {
         Fresh.Start();
+        UnityEngine.Random.InitState(seed);
         Fresh.Host("MenuScene", "wait 3", "press PlayButton", "press " + variantButton, "press SinglePlayerButton");
         if (playersButton != null) Fresh.Run("press " + playersButton);
         Fresh.Run("wait 2");
@@ -64,6 +65,32 @@ public class GameTests
         Assert.Equal(30, game.mainDeck.CardCount());
         Assert.Equal(3, game.playerDecks[0].CardCount());
         Assert.Equal(1, PlayerDataManagerScript.singleton.GetValue("Singleplayer2_GamesPlayed"));
+    }
+
+    [Fact]
+    public void WhenThePlayerLaysTheRoundsLastCardTheNextDealGivesEachHandThreeCardsWhileNoCardIsLaid()
+    {
+        var game = StartGame("ScopaClassicaButton", seed: 1);
+        for (int i = 0; i < 20 && game.mainDeck.CardCount() < 40; i++) Fresh.Run("wait 0.1");
+        Assert.Equal(2, Seat(game));
+        // The CPU leads and the player is dealt three aces; the fourth lies at the bottom, so the
+        // player's last ace takes nothing.
+        var aces = game.mainDeck.Cards.Where(c => c.Value == 1).ToList();
+        var others = game.mainDeck.Cards.Except(aces).ToList();
+        game.mainDeck.Shuffle(new[] { aces[3] }.Concat(others.Skip(3)).Concat(new[] { aces[2], others[2], aces[1], others[1], aces[0], others[0] }).Select(c => (object)c.Id).ToList());
+
+        int notPlayed() => game.playerDecks[0].CardCount() + game.playerDecks[2].CardCount() + game.mainDeck.CardCount();
+        for (int i = 0; i < 100 && notPlayed() > 30; i++)
+            if (!Tap(game)) Fresh.Run("wait 0.5");
+        Assert.Contains(game.bankDecks.SelectMany(d => d.Cards), c => c.Value == 1);
+        for (int i = 0; i < 35; i++)
+        {
+            Fresh.Run("wait 0.1");
+            Assert.Equal(30, notPlayed());
+        }
+        Assert.Equal(24, game.mainDeck.CardCount());
+        Assert.Equal(3, game.playerDecks[0].CardCount());
+        Assert.Equal(3, game.playerDecks[2].CardCount());
     }
 
     [Fact]
@@ -228,6 +255,20 @@ public class GameTests
             Assert.True(GameScore.playerSettebello);
             Assert.Equal(7, GameScore.playerDenari);
         }
+    }
+
+    [Fact]
+    public void TwoPlaysThatBothEndTheHandScoreItOnce()
+    {
+        var game = TestGame(2, false);
+        Collect(game.playerScopaDeck, (7, Spade));
+        Collect(game.opponentTakenDeck, Object.FindObjectsOfType<CardScript>().Where(c => c.parentDeck != game.playerScopaDeck).Select(c => (c.Value, c.Suit)).ToArray());
+
+        game.StartCoroutine((System.Collections.IEnumerator)Call(game, "Redistribute", 0.5f));
+        Fresh.Run("wait 0.2");
+        game.StartCoroutine((System.Collections.IEnumerator)Call(game, "Redistribute", 0.5f));
+        Fresh.Run("wait 5");
+        Assert.Equal(40, GameScore.playerCards + GameScore.opponentCards);
     }
 
     [Fact]

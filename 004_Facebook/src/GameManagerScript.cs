@@ -882,8 +882,11 @@ public class GameManagerScript : MonoBehaviour
         // A new deal starts only when every hand is empty. If the main deck is empty too, the hand
         // is over and scoring begins.
         var anyPlayerHasCards = playerDecks.Any(p => { return p.CardCount() > 0; });
-        if (!anyPlayerHasCards)
+        if (!anyPlayerHasCards && !isDistributing)
         {
+            // The deal, or the scoring, counts as under way from here: the turn change from the
+            // last play starts no CPU move, and a second Redistribute starts neither again.
+            isDistributing = true;
             if (mainDeck.CardCount() == 0)
             {
                 StartCoroutine(GameOver(1.5f));
@@ -1702,6 +1705,8 @@ public class GameManagerScript : MonoBehaviour
         SoundsManagerScript.singleton.PlaySound("popup", 0f);
         scorePopup.GetComponent<ScorePopupScript>().LoadData();
         scorePopup.GetComponent<Animator>().SetTrigger("pauseEnter");
+        // The hand is scored: the next hand's deal may start.
+        isDistributing = false;
     }
 
     /// <summary>
