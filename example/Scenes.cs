@@ -299,8 +299,9 @@ public static class Scenes
 
         var panel = Obj("multiplayerPanel");
         game.multiplayerPanelAnimator = panel.AddComponent<Animator>();
-        var players = Fill(panel.AddComponent<PlayersPanelScript>());
-        Buttons(players, "ExitButton");
+        var players = panel.AddComponent<PlayersPanelScript>();
+        Button(panel, "cancelButton", players.ExitButton);
+        Fill(players);
         game.playersPanel = players;
         game.playerItemPrefab = Prefab(Fill(Obj("playerItem").AddComponent<PlayerItemScript>()).gameObject);
 

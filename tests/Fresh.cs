@@ -55,6 +55,7 @@ static class Fresh
         Common.numberOfPlayers = 2;
         Common.GameMode = GameModes.SINGLEPLAYER;
         typeof(DordaNixUniversalServerScript).GetField("token", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        typeof(FacebookHandler).GetField("_isInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         PlayerPrefs.Reload();
         Settings.InitializeSettings();
         Printed.Clear();

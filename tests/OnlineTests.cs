@@ -196,7 +196,7 @@ public class OnlineTests
         Assert.Equal(new[] { "http://games.example/briscola", "http://games.example/tressette" }, items.Select(i => i.url));
         Assert.All(items, i => Assert.Equal(64, i.GetComponentInChildren<Image>().sprite.texture.width));
         Fresh.Run("press Tressette");
-        Assert.True(Fresh.Saw("[url] http://games.example/tressette"));
+        Assert.Equal(new[] { "[url] http://games.example/tressette" }, Fresh.Printed.Where(l => l.StartsWith("[url]")));
         Fresh.Run("press HomeButton", "wait 1.5");
         Assert.Equal("MenuScene", StandIn.CurrentScene);
     }

@@ -90,7 +90,7 @@ namespace FBC.Core
 			string answer = WebView.Open (url, redirectUri);
 			FBCrossResult.RequestCompleteStatus status = answer != null ? FBCrossResult.RequestCompleteStatus.Success : FBCrossResult.RequestCompleteStatus.Error;
 
-			gameObject.SendMessage (messageName, string.Format ("{0}|{1}|{2}", (int)status, callBackKey, answer ?? "error_msg=The dialog was closed"));
+			gameObject.SendMessage (messageName, string.Format ("{0}|{1}|{2}", (int)status, callBackKey, answer ?? "?error_msg=The dialog was closed"));
 		}
 
 		private void CallResponseLoginComplete(string message)

@@ -50,6 +50,9 @@ namespace Facebook
     public abstract class CompiledFacebookLoader : MonoBehaviour
     {
         protected abstract IFacebook fb { get; }
+
+        /// <summary>Hands the platform object to FB, which then finishes its Init, and goes.</summary>
+        void Start() { FB.Loaded((IOSFacebook)fb); Destroy(gameObject); }
     }
 
     /// <summary>The SDK's component: it runs the logins and the Graph requests as coroutines.</summary>
@@ -114,13 +117,16 @@ namespace Facebook
         public static string UserId { get; internal set; }
         public static bool IsLoggedIn { get { return !string.IsNullOrEmpty(AccessToken); } }
 
-        static IOSFacebook Sdk { get { return FBComponentFactory.GetComponent<IOSFacebook>(IfNotExist.AddNew); } }
+        static IOSFacebook Sdk;
 
+        /// <summary>Creates the project's loader of this platform, whose fb is then what FB uses.</summary>
         public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
-            Sdk.Invoke("InitDone", 0);
+            new GameObject("FacebookLoader").AddComponent(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("Facebook.IOSFacebookLoader")).First(t => t != null));
             ready = onInitComplete;
         }
+
+        internal static void Loaded(IOSFacebook sdk) { Sdk = sdk; sdk.Invoke("InitDone", 0); }
 
         static InitDelegate ready;
         internal static void Ready() { var r = ready; ready = null; r?.Invoke(); }

@@ -480,6 +480,8 @@ namespace UnityEngine
                         v = arr;
                     }
                     else if (v is ICloneable && !(v is string) && !(v is Array)) v = ((ICloneable)v).Clone();
+                    // Listeners added at run time stay with the original, as in Unity: a clone's events start empty.
+                    else if (v is Events.UnityEventBase) v = Activator.CreateInstance(v.GetType());
                     f.SetValue(to, v);
                 }
         }

@@ -10,7 +10,9 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public class UnityEvent
+    public abstract class UnityEventBase { }
+
+    public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public IReadOnlyList<UnityAction> Listeners { get { return listeners; } }
@@ -19,7 +21,7 @@ namespace UnityEngine.Events
         public void Invoke() { foreach (var l in listeners.ToList()) l(); }
     }
 
-    public class UnityEvent<T0>
+    public class UnityEvent<T0> : UnityEventBase
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public IReadOnlyList<UnityAction<T0>> Listeners { get { return listeners; } }
