@@ -48,11 +48,11 @@ namespace CardGames.AI.FunnyScopa
                 int bestValue = 0;
                 foreach (List<T> gr in groups)
                 {
-                    // bestValue starts at 0, so the first group is always taken. After that it
-                    // holds a count of coins cards but is compared against a sum of coins values.
-                    if (bestValue == 0 || gr.Where(c => c.Suit == SuitType.DIAMONDS_DENARI).Sum(s => s.Value) > bestValue )
+                    // The first group is always taken; a later one replaces it only with a higher sum
+                    // of coins values.
+                    if (group == null || gr.Where(c => c.Suit == SuitType.DIAMONDS_DENARI).Sum(s => s.Value) > bestValue )
                     {
-                        bestValue = gr.Where(c => c.Suit == SuitType.DIAMONDS_DENARI).Count();
+                        bestValue = gr.Where(c => c.Suit == SuitType.DIAMONDS_DENARI).Sum(s => s.Value);
                         group = gr;
                     }
                 }
