@@ -33,6 +33,18 @@ static class Fresh
         return server.Urls.First();
     }
 
+    /// <summary>Runs the steps with every request going to the given base URL instead of the stand-in server.</summary>
+    public static void Against(string server, Action steps)
+    {
+        var online = Environment.GetEnvironmentVariable("STANDIN_SERVER");
+        Environment.SetEnvironmentVariable("STANDIN_SERVER", server);
+        try { steps(); }
+        finally { Environment.SetEnvironmentVariable("STANDIN_SERVER", online); }
+    }
+
+    /// <summary>A base URL where nothing listens: the device is offline.</summary>
+    public const string Offline = "http://127.0.0.1:1";
+
     /// <summary>What the stand-in printed since the last start.</summary>
     public static readonly List<string> Printed = new List<string>();
 

@@ -255,6 +255,42 @@ public class GameTests
             Assert.True(GameScore.playerSettebello);
             Assert.Equal(7, GameScore.playerDenari);
         }
+
+        // the napola row hidden for one variant shows in full again for asso
+        var popup = GameManagerScript.singleton.scorePopup.GetComponent<ScorePopupScript>();
+        Common.ScopaAsso = false;
+        popup.LoadData();
+        Assert.False(popup.opponentNapolaText.enabled);
+        Common.ScopaAsso = true;
+        popup.LoadData();
+        Assert.True(popup.napolaCaptionText.enabled && popup.playerNapolaText.enabled && popup.opponentNapolaText.enabled);
+    }
+
+    [Fact]
+    public void CardsMoveOneAfterAnotherShiftAtTheirSpeedAndSortsKeepTheCounter()
+    {
+        var game = TestGame(2, false);
+
+        // a move's callback that starts a second move: the second one's callback fires too
+        var card = game.mainDeck.GetCardOnTop();
+        bool second = false;
+        card.StartCoroutine(card.MoveToDeck(game.bankDecks[0], finalCallback: () => card.StartCoroutine(card.MoveToDeck(game.bankDecks[1], finalCallback: () => second = true))));
+        Fresh.Run("wait 3");
+        Assert.Contains(card, game.bankDecks[1].Cards);
+        Assert.True(second);
+
+        // 5 up at 25 a second is halfway after 0.1 s, whatever the card's last move was
+        var y = card.transform.localPosition.y;
+        card.shiftSpeed = 25;
+        card.Shift(Vector3.up * 5);
+        Fresh.Run("wait 0.1");
+        Assert.Equal(y + 2.5f, card.transform.localPosition.y, 3);
+
+        Assert.True(game.mainDeck.CardCounterEnabled);
+        game.mainDeck.SortByValueAndSuit(true);
+        game.mainDeck.SortBySuitAndValue(false);
+        Assert.True(game.mainDeck.CardCounterEnabled);
+        Assert.True(game.mainDeck.cardCounter.activeSelf);
     }
 
     [Fact]

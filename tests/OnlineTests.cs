@@ -147,6 +147,30 @@ public class OnlineTests
     }
 
     [Fact]
+    public void FacebookLoginStepsThatFailOfflineEndTheLoginWithAnError()
+    {
+        Menu("wait 2");
+        var errors = new List<string>();
+        FacebookHandler.singleton.OnLoginComplete += errors.Add;
+        Fresh.Against(Fresh.Offline, () =>
+        {
+            Fresh.Run("press LoginLogoutButton", "press FacebookLoginButton", "wait 1");
+            Assert.True(Fresh.Saw("[animator] loginPanel: trigger exit"));
+            Assert.False(UnityEngine.Object.FindObjectOfType<LoginManagerScript>().waitPanel.activeSelf);
+
+            FacebookHandler.singleton.GetUserProfileInfo();
+            Fresh.Run("wait 1");
+            // the profile came, then the picture is asked for offline
+            typeof(FacebookHandler).GetMethod("APICallback", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(FacebookHandler.singleton,
+                new object[] { new Facebook.FBResult("{\"name\":\"Mario Rossi\",\"first_name\":\"Mario\",\"last_name\":\"Rossi\",\"email\":\"m@example.com\"}") });
+            Fresh.Run("wait 1");
+        });
+        Assert.Equal(3, errors.Count);
+        Assert.All(errors, e => Assert.NotEmpty(e));
+        Assert.False(DordaNixUniversalServerScript.singleton.isLogged);
+    }
+
+    [Fact]
     public void ChartsListEachVariantsPlayersInOrder()
     {
         var (winner, second, third) = (new Player("Winner"), new Player("Second"), new Player("Third"));
@@ -160,12 +184,19 @@ public class OnlineTests
         Login(winner.Email);
         Fresh.Run("press ChartsButton", "wait 3", "press ScopaAssoButton", "wait 0.5");
 
-        var rows = UnityEngine.Object.FindObjectOfType<ChartManagerScript>().chartPanel.transform;
-        var names = Enumerable.Range(0, rows.childCount).Select(i => rows.GetChild(i)).Where(r => r.FindChild("playerNameText") != null)
-            .Select(r => r.FindChild("playerNameText").GetComponent<Text>().text).ToList();
-        Assert.Equal(new[] { "Winner Test", "Second Test", "Third Test" }, names);
+        var charts = UnityEngine.Object.FindObjectOfType<ChartManagerScript>();
+        var rows = charts.chartPanel.transform;
+        List<string> Names() { return Enumerable.Range(0, rows.childCount).Select(i => rows.GetChild(i)).Where(r => r.FindChild("playerNameText") != null)
+            .Select(r => r.FindChild("playerNameText").GetComponent<Text>().text).ToList(); }
+        Assert.Equal(new[] { "Winner Test", "Second Test", "Third Test" }, Names());
         Assert.Equal("Won: 2", rows.GetChild(0).FindChild("wonGamesText").GetComponent<Text>().text);
-        Assert.False(UnityEngine.Object.FindObjectOfType<ChartManagerScript>().scopaAssoButton.interactable);
+        Assert.False(charts.scopaAssoButton.interactable);
+
+        // a tab changed before the last one's answer came: only the new tab's rows
+        charts.ScopaAssoButton();
+        charts.ScopaClassicaButton();
+        Fresh.Run("wait 0.5");
+        Assert.DoesNotContain("Third Test", Names());
         Fresh.Run("press HomeButton", "wait 1.5");
         Assert.Equal("MenuScene", StandIn.CurrentScene);
     }
@@ -199,6 +230,10 @@ public class OnlineTests
         Assert.Equal(new[] { "[url] http://games.example/tressette" }, Fresh.Printed.Where(l => l.StartsWith("[url]")));
         Fresh.Run("press HomeButton", "wait 1.5");
         Assert.Equal("MenuScene", StandIn.CurrentScene);
+
+        Fresh.Against(Fresh.Offline, () => Fresh.Run("press DordaNixGamesButton", "wait 2"));
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<DordaNixGameItemScript>());
+        Assert.False(UnityEngine.Object.FindObjectOfType<DordaNixGamesManagerScript>().progressRing.activeSelf);
     }
 
     static Dictionary<string, object> Object(string json) { return (Dictionary<string, object>)Json.Deserialize(json); }

@@ -218,5 +218,15 @@ public class ScreenTests
         Fresh.Run("tap 3 -5");
         Assert.True(Fresh.Saw("[button] checkButton clicked, pressed False"));
         Assert.Equal(3, Fresh.Count("[sound] click"));
+
+        // pressed, then released off the button: no click, and the press ends
+        var push = Object.FindObjectsOfType<ButtonScript>().First(b => b.name == "pushButton");
+        Input.Mouse(new Vector3(-3, -5, 0), true);
+        StandIn.RunFrame();
+        Assert.True(push.IsPressed);
+        Input.Mouse(new Vector3(0, 5, 0), false);
+        StandIn.RunFrame();
+        Assert.False(push.IsPressed);
+        Assert.Equal(1, Fresh.Count("[button] pushButton clicked"));
     }
 }

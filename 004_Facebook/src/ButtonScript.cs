@@ -210,16 +210,17 @@ public class ButtonScript : MonoBehaviour
                 if (inputPoint != null)
                 {
                     _raycastHit = Physics2D.Raycast(_mainCamera.ScreenToWorldPoint(inputPoint.Value), Vector2.zero, Mathf.Infinity, buttonMask.value);
-                    // Click fires only if the release lands on this button.
+                    // Click fires only if the release lands on this button; a release anywhere ends
+                    // the press.
                     if (_raycastHit.collider != null && _raycastHit.collider.gameObject == gameObject)
                     {
                         if (ButtonClick != null)
                         {
                             ButtonClick(this);
                         }
-
-                        IsPressed = false;
                     }
+
+                    IsPressed = false;
                 }
             }
         }

@@ -348,10 +348,11 @@ public class CardScript : MonoBehaviour, ICard
 			
 			if(callback != null)
 			{
-				// The callback is cleared after it runs, so it fires once; it runs after the state
-				// is IDLE, so it may start a new move.
-				callback();
+				// The callback is cleared before it runs, so it fires once; it runs after the state
+				// is IDLE, so it may start a new move with its own callback.
+				Action finished = callback;
 				callback = null;
+				finished();
 			}
 		}
 	}
@@ -676,6 +677,7 @@ public class CardScript : MonoBehaviour, ICard
 		startTime = Time.time;
 		startLocalPosition = _transform.localPosition;
 		destinationLocalPosition = _transform.localPosition + shiftValue;
+		journeyLength = Vector3.Distance(startLocalPosition, destinationLocalPosition);
 		
 		State = CardState.SHIFTING;
 	}
@@ -745,9 +747,8 @@ public class CardScript : MonoBehaviour, ICard
 
 	public void CloneFromCard(CardScript cardToClone)
 	{
-		// Takes the other card's Transform, so any later moves of this card act on the cloned
-		// card's object.
-		_transform = cardToClone.gameObject.transform;
+		// Takes the other card's place; this card keeps its own Transform.
+		_transform.position = cardToClone.gameObject.transform.position;
 		
 		Suit = cardToClone.Suit;
 		Value = cardToClone.Value;

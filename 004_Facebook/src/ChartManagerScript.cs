@@ -16,6 +16,7 @@ public class ChartManagerScript : MonoBehaviour
 	public Button scoponeScientificoButton;
 
 	private LanguageManager languageManager;
+	private int requestedGiocoId;
 
 	#region Life Cycle
 
@@ -125,8 +126,11 @@ public class ChartManagerScript : MonoBehaviour
 
 	void OnChartReceived(object result)
 	{
-		// The cast gives null for any other result type, and the loop then throws.
+		// The cast gives null for any other result type, and the check then throws.
 		var classifica = result as Classifica;
+		// A late answer for a chart that is no longer shown is dropped.
+		if (classifica.GiocoId != requestedGiocoId)
+			return;
 		
 		var lastPosition = 0;
 		foreach (var giocatoreClassifica in classifica.Elementi)
@@ -167,6 +171,7 @@ public class ChartManagerScript : MonoBehaviour
 	void LoadCharts(int giocoId)
 	{
 		progressRing.SetActive(true);
+		requestedGiocoId = giocoId;
 		// Old rows and separators are removed by the "ListItem" tag, so the prefabs must carry
 		// that tag or they stay on screen.
 		ClearCharts();

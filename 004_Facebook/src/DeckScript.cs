@@ -647,7 +647,8 @@ public class DeckScript : MonoBehaviour, IDeck<CardScript> {
         }
         // Removing everything and adding it back in sorted order renumbers OrderInDeck from
         // deckSortingOrder+1 upward, which is what Sort then follows. Removing also switches off
-        // the card counter flag once the deck is empty.
+        // the card counter flag once the deck is empty, so the flag is set back afterwards.
+        bool isCardCounterEnabled = _isCardCounterEnabled;
         RemoveCards(sortedCards);
 
         int orderIncrementor = 1;
@@ -656,6 +657,7 @@ public class DeckScript : MonoBehaviour, IDeck<CardScript> {
             AddCard(c);
             orderIncrementor++;
         }
+        CardCounterEnabled = isCardCounterEnabled;
     }
 
     /// <summary>
@@ -676,6 +678,7 @@ public class DeckScript : MonoBehaviour, IDeck<CardScript> {
                                                     .ThenBy(c => c.Value));
         }
         // Same remove-then-readd renumbering as SortByValueAndSuit, with suit as the primary key.
+        bool isCardCounterEnabled = _isCardCounterEnabled;
         RemoveCards(sortedCards);
 
         int orderIncrementor = 1;
@@ -684,6 +687,7 @@ public class DeckScript : MonoBehaviour, IDeck<CardScript> {
             AddCard(c);
             orderIncrementor++;
         }
+        CardCounterEnabled = isCardCounterEnabled;
     }
 
     /// <summary>

@@ -131,7 +131,7 @@ public class DordaNixUniversalServerScript : UnitySingletonPersistent<DordaNixUn
 	{
 		if (error == string.Empty)
 		{
-			StartCoroutine(RegisterExternalToken(1, FacebookHandler.singleton.facebookUser.email, FacebookHandler.singleton.AccessToken, FacebookHandler.singleton.facebookUser.firstName, FacebookHandler.singleton.facebookUser.lastName, "it-IT", "Facebook"));
+			StartCoroutine(RegisterExternalToken(AppId, FacebookHandler.singleton.facebookUser.email, FacebookHandler.singleton.AccessToken, FacebookHandler.singleton.facebookUser.firstName, FacebookHandler.singleton.facebookUser.lastName, "it-IT", "Facebook"));
 		}
 		else
 		{
@@ -838,7 +838,7 @@ public class DordaNixUniversalServerScript : UnitySingletonPersistent<DordaNixUn
 		form.AddField("ConfirmPassword", confirmPassword);
 		form.AddField("Nome", firstName);
 		form.AddField("Cognome", lastName);
-		form.AddField("Lingua", "it-IT");
+		form.AddField("Lingua", language);
 		WWW web = new WWW($"{apiUrl}api/account/register", form);
 		do
 		{

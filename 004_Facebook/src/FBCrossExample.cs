@@ -457,6 +457,7 @@ public class FBCrossExample : MonoBehaviour
         Destroy(rt);
         // EncodeToPNG encodes the CPU-side pixels that ReadPixels filled.
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(screenShot);
 
         return bytes;
     }

@@ -11,6 +11,11 @@ public class FBCrossTest : MonoBehaviour {
 
 	}
 
+    void OnDestroy() {
+        if (!Common.isApplicationClosing)
+            UnitySingletonPersistent<DordaNixUniversalServerScript>.singleton.OnLoginCompleted -= singleton_OnLoginCompleted;
+    }
+
     private void singleton_OnLoginComplete(string data)
     {
     }

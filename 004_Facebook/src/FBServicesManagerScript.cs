@@ -39,7 +39,13 @@ public class DordaNixServicesManagerScript : MonoBehaviour
         }
         while (!web.isDone);
 
-        var platform = MiniJSON.Json.Deserialize(web.text) as Dictionary<string, object>;
+        var platform = string.IsNullOrEmpty(web.error) ? MiniJSON.Json.Deserialize(web.text) as Dictionary<string, object> : null;
+        // A failed request or a body that is not an object gives an empty list.
+        if (platform == null)
+        {
+            callback(new List<FBGame>());
+            yield break;
+        }
         // Games are listed under "Giochi". Each entry must have Id, Name, Description and Url, or
         // the parse throws.
         var gamesDict = platform["Giochi"] as List<object>;

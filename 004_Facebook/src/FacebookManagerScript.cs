@@ -162,8 +162,8 @@ public sealed class FacebookHandler : MonoBehaviour
     #region EventHandlers
 
     /// <summary>
-    /// On error the SDK session is dropped. If there is no error but no login either, nothing
-    /// happens and no event is raised.
+    /// On error the SDK session is dropped. The error, or a cancel (no error and no login), is
+    /// reported through OnLoginComplete.
     /// </summary>
     private void LoginCallback(FBResult result)
     {
@@ -176,17 +176,21 @@ public sealed class FacebookHandler : MonoBehaviour
             if (FB.IsLoggedIn)
             {
                 this.GetUserProfileInfo();
+                return;
             }
         }
+
+        if (this.OnLoginComplete != null)
+            this.OnLoginComplete(result.Error ?? "Login cancelled");
     }
 
     void APICallback(FBResult result)
     {
         if (result.Error != null)
         {
-            // On error the same request is issued again through this callback, so it repeats until
-            // one call succeeds.
-            FB.API("/me?fields=id,name,first_name,last_name,email,friends.limit(100).fields(first_name,id)", HttpMethod.GET, this.APICallback);
+            // The error ends the login attempt and is reported through OnLoginComplete.
+            if (this.OnLoginComplete != null)
+                this.OnLoginComplete(result.Error);
             return;
         }
         var loggerJson = Util.DeserializeJSONProfile(result.Text);
@@ -209,10 +213,12 @@ public sealed class FacebookHandler : MonoBehaviour
                HttpMethod.GET,
                (result) =>
                {
-                   // An error here is dropped without calling back, so OnLoginComplete is not
-                   // raised for this attempt.
+                   // An error here calls back with no texture, as a failed download does.
                    if (result.Error != null)
+                   {
+                       callback(null);
                        return;
+                   }
 
                    var profilePictureUrl = Util.DeserializePictureURLString(result.Text);
                    StartCoroutine(this.LoadPictureEnumerator(profilePictureUrl, callback));
@@ -226,10 +232,11 @@ public sealed class FacebookHandler : MonoBehaviour
 
     private void MyPictureCallback(Texture texture)
     {
-        // A null texture restarts the whole picture lookup.
+        // A null texture ends the login attempt with an error.
         if (texture == null)
         {
-            this.LoadPictureAPI(Util.GetPictureURL("me", 128, 128), MyPictureCallback);
+            if (this.OnLoginComplete != null)
+                this.OnLoginComplete("Profile picture not loaded");
             return;
         }
 

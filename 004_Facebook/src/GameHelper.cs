@@ -3,8 +3,8 @@ using UnityEngine;
 public class GameHelper : MonoBehaviour
 {
     /// <summary>
-    /// Greedy word wrap. A word longer than lineLength is never split. When the first word of a
-    /// line already overflows, the wrap emits an empty line before it.
+    /// Greedy word wrap. A word longer than lineLength is never split; it stands on a line of its
+    /// own.
     /// </summary>
     public static string ResolveTextSize(string input, int lineLength)
     {
@@ -25,7 +25,7 @@ public class GameHelper : MonoBehaviour
             foreach (string word in wordsInInput)
             {
                 //Overflow?
-                if ((processedLine + " " + word).Length > lineLength)
+                if (processedLine.Length > 0 && (processedLine + " " + word).Length > lineLength)
                 {
                     //Yes, add text to string
                     resultString += processedLine + "\n";
@@ -34,15 +34,14 @@ public class GameHelper : MonoBehaviour
                 else
                 {
                     //Nope, merge text
-                    processedLine = processedLine + " " + word;
+                    processedLine = processedLine.Length > 0 ? processedLine + " " + word : word;
                 }
             }
 
             resultString += processedLine + "\n";
         }
 
-        // Drops the final newline, then trims both ends of the whole text. This removes the
-        // leading space from the first line only.
+        // Drops the final newline, then trims both ends of the whole text.
         if (resultString.EndsWith("\n"))
             resultString = resultString.Substring(0, resultString.Length - 1).Trim();
 

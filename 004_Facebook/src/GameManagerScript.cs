@@ -98,8 +98,10 @@ public class GameManagerScript : MonoBehaviour
             {
 				var textMesh = obj.GetComponent<TextMesh>();
 				// Each tagged text mesh holds a localization key, which is replaced by the
-				// translated value.
-				textMesh.text = languageManager.GetTextValue (textMesh.text);
+				// translated value when there is one.
+				string value = languageManager.GetTextValue (textMesh.text);
+				if (value != null)
+					textMesh.text = value;
 			}
 
             Text[] textObjects = FindObjectsOfType<Text>();

@@ -100,10 +100,10 @@ public class LoginManagerScript : MonoBehaviour
         waitPanel.SetActive(enabled);
 
         // Traduco il wait panel
-        if (enabled)
+        if (enabled && languageManager != null)
         {
             // Re-localized on showing, since an inactive panel's Text components are skipped by
-            // FindObjectsOfType in Start.
+            // FindObjectsOfType in Start. With no language manager the texts stay as they are.
             Text[] texts = FindObjectsOfType<Text>();
             foreach (Text text in texts)
             {

@@ -98,13 +98,14 @@ public class MenuManagerScript : MonoBehaviour
                 languageManager.ChangeLanguage(systemLanguage);
             }
 
-            // TextMesh objects tagged "Text" are localized with no null check, so a missing key
-            // writes null into the mesh.
+            // TextMesh objects tagged "Text" keep their text when its key has no translation.
             GameObject[] textsMesh = GameObject.FindGameObjectsWithTag("Text");
             foreach (GameObject textMesh in textsMesh)
             {
                 TextMesh text = textMesh.GetComponent<TextMesh>();
-                text.text = languageManager.GetTextValue(text.text);
+                string newText = languageManager.GetTextValue(text.text);
+                if (newText != null)
+                    text.text = newText;
             }
 
             Text[] texts = FindObjectsOfType<Text>();
@@ -182,6 +183,8 @@ public class MenuManagerScript : MonoBehaviour
         }
         else
         {
+            if (_userObject == null)
+                EnableUserObject();
             _userObject.LoginLogoutButton();
         }
     }
@@ -263,6 +266,8 @@ public class MenuManagerScript : MonoBehaviour
         }
         else
         {
+            if (_userObject == null)
+                EnableUserObject();
             _userObject.LoginLogoutButton();
         }
     }
@@ -415,7 +420,6 @@ public class MenuManagerScript : MonoBehaviour
         if (isStatsOpen)
             return;
 
-        SoundsManagerScript.singleton.PlaySound("click", 0);
         Common.GameMode = mode;
         gameModeButtons.GetComponent<Animator>().SetTrigger("closeButtons");
 

@@ -127,7 +127,7 @@ public class RegisterManagerScript : MonoBehaviour
         waitPanel.SetActive(enabled);
         
         // Traduco il wait panel
-        if (enabled)
+        if (enabled && languageManager != null)
         {
             Text[] texts = FindObjectsOfType<Text>();
             foreach (Text text in texts)
@@ -167,8 +167,10 @@ public class RegisterManagerScript : MonoBehaviour
             // Get a byte array.
             byte[] image = new byte[stream.Length];
 
-            // Read the stream.
-            stream.Read(image, 0, image.Length);
+            // Read the stream until the buffer is full or the stream ends.
+            int offset = 0, read;
+            while (offset < image.Length && (read = stream.Read(image, offset, image.Length - offset)) > 0)
+                offset += read;
 
             // Create a texture.
             Texture2D mTexture = new Texture2D(4, 4);

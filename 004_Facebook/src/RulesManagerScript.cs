@@ -31,9 +31,11 @@ public class RulesManagerScript : MonoBehaviour {
 
             foreach (GameObject textObj in textObjs) {
                 // Every object tagged "Text" is expected to carry a TextMesh whose text is a
-                // localization key.
+                // localization key; a key with no translation keeps its text.
                 TextMesh tm = textObj.GetComponent<TextMesh>();
-                tm.text = this.languageManager.GetTextValue(tm.text);
+                string value = this.languageManager.GetTextValue(tm.text);
+                if (value != null)
+                    tm.text = value;
             }
 
             Text[] texts = Text.FindObjectsOfType<Text>();

@@ -133,8 +133,7 @@ public class ScorePopupScript : MonoBehaviour
             napolaCaptionText.enabled = true;
             playerNapolaText.enabled = true;
             playerNapolaText.text = GameScore.playerNapola.ToString();
-            // opponentNapolaText is not re-enabled here, so once hidden it stays hidden when the
-            // row is shown again.
+            opponentNapolaText.enabled = true;
             opponentNapolaText.text = GameScore.opponentNapola.ToString();
         }
         else

@@ -63,13 +63,14 @@ public class UserObjectScript : MonoBehaviour {
 			}
 				
 			// Each object tagged "Text" must have a TextMesh, and its current text is used as the
-			// localization key. A missing component throws, and the catch below skips every text
-			// not yet translated.
+			// localization key; keys with no translation keep their text. A missing component
+			// throws, and the catch below skips every text not yet translated.
 			GameObject[] gameObjects = GameObject.FindGameObjectsWithTag("Text");
 
 			foreach (GameObject go in gameObjects) {
 				TextMesh textMesh = go.GetComponent<TextMesh>();
-				textMesh.text = languageManager.GetTextValue(textMesh.text);
+				string value = languageManager.GetTextValue(textMesh.text);
+				if (value != null) textMesh.text = value;
 			}
 
 			Text[] texts = GameObject.FindObjectsOfType<Text>();
@@ -320,7 +321,9 @@ public class UserObjectScript : MonoBehaviour {
 
 			byte[] data = new byte[stream.Length];
 
-			stream.Read(data, 0, data.Length);
+			int offset = 0, read;
+			while (offset < data.Length && (read = stream.Read(data, offset, data.Length - offset)) > 0)
+				offset += read;
 
 			// The 1x1 size is a placeholder, because LoadImage resizes the texture to the decoded
 			// image.
