@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FBC.Core;
+using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using Xunit;
 
@@ -100,6 +101,16 @@ public class FBCrossTests
         Assert.NotEqual(token, FBCross.CurrentInstance.AccessToken);
         Assert.Contains(FBCross.CurrentInstance.AccessToken, PlayerPrefs.GetString("FB_LoginInfo"));
         Assert.Throws<ArgumentException>(() => FBCross.CurrentInstance.ExtendAccessToken(""));
+
+        // a reply in another format (the later Graph versions' JSON) leaves the session as it was
+        token = FBCross.CurrentInstance.AccessToken;
+        var graph = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0" });
+        graph.MapGet("/v2.2/oauth/access_token", () => "{\"access_token\":\"other\",\"token_type\":\"bearer\",\"expires_in\":5183944}");
+        graph.StartAsync().Wait();
+        Fresh.Against(graph.Urls.First(), () => Response("gui ExtendAccessToken"));
+        graph.StopAsync().Wait();
+        Assert.Equal(token, FBCross.CurrentInstance.AccessToken);
+        Assert.Contains(token, PlayerPrefs.GetString("FB_LoginInfo"));
 
         FBCross.CurrentInstance.AccessToken = "not-a-token";
         Assert.Equal("Is Session Valid : False", Response("gui IsSessionValidOnFacebook"));

@@ -1318,13 +1318,14 @@ namespace FBC.Core
 						{
 							// expires must be the last pair in the response, because the greedy
 							// group takes everything after it. The new token and expiry are saved
-							// before the callback. The callback gets the raw result even when this
-							// parse fails.
+							// before the callback. The expiry is parsed first, so a reply that the
+							// pattern does not match throws before the token is replaced. The
+							// callback gets the raw result even when this parse fails.
 							string regexPatern = string.Format ("access_token={0}&expires={1}",@"(?<access_token>.+)",@"(?<expires>.+)");
 							Match match = Regex.Match (fbResult.Text, regexPatern);
 
-							accessToken = match.Groups ["access_token"].Value;
 							expiresIn = DateTime.UtcNow.AddSeconds (double.Parse (match.Groups ["expires"].Value));
+							accessToken = match.Groups ["access_token"].Value;
 							SaveLogInInfo ();
 						} 
 						catch (Exception exception) 
