@@ -210,9 +210,10 @@ public class ScreenTests
         Fresh.Run("press OrientationButton");
         Assert.Equal(ScreenOrientation.Portrait, UnityEngine.Screen.orientation);
 
+        var push = Object.FindObjectsOfType<ButtonScript>().First(b => b.name == "pushButton");
         Fresh.Run("tap -3 -5");
         Assert.True(Fresh.Saw("[button] pushButton clicked"));
-        Assert.False(Object.FindObjectsOfType<ButtonScript>().First(b => b.name == "pushButton").IsPressed);
+        Assert.False(push.IsPressed);
         Fresh.Run("tap 3 -5");
         Assert.True(Fresh.Saw("[button] checkButton clicked, pressed True"));
         Fresh.Run("tap 3 -5");
@@ -220,7 +221,6 @@ public class ScreenTests
         Assert.Equal(3, Fresh.Count("[sound] click"));
 
         // pressed, then released off the button: no click, and the press ends
-        var push = Object.FindObjectsOfType<ButtonScript>().First(b => b.name == "pushButton");
         Input.Mouse(new Vector3(-3, -5, 0), true);
         StandIn.RunFrame();
         Assert.True(push.IsPressed);
